@@ -1,10 +1,3 @@
-using Android.Content;
-using Android.Graphics;
-using Android.Opengl;
-using Android.Runtime;
-using Android.Util;
-using Javax.Microedition.Khronos.Egl;
-using Javax.Microedition.Khronos.Opengles;
 using Millipede.Core;
 
 namespace RALTAVIO

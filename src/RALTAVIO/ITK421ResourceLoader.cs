@@ -1,6 +1,5 @@
 using OpenTK;
 using OpenTK.Graphics.ES20;
-using OpenTK.Platform.Android;
 using Millipede.Core;
 
 namespace RALTAVIO

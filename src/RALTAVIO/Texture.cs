@@ -55,7 +55,7 @@ namespace RALTAVIO
                 {
                     TK421Helper.Verify(() =>
                     {
-                        GL.BindTexture(TextureTarget.TextureExternalOes, texture.textureRef);
+                        GL.BindTexture((TextureTarget)All.TextureExternalOes, texture.textureRef);
                     });
                 }
                 else

@@ -1,6 +1,3 @@
-using Android.Media;
-using Android.Runtime;
-
 namespace Millipede.Core
 {
 	/// <summary>

@@ -1,6 +1,3 @@
-using Android.Preferences;
-using Android.Content;
-
 namespace Millipede.Core
 {
 	/// <summary>

@@ -1,4 +1,3 @@
-using Android.Content;
 #if ANDROID
 using View = Android.Views.View;
 using AndroidView =  Android.Views.View;

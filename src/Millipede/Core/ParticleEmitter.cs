@@ -78,7 +78,7 @@ namespace Millipede.Core
 			particle.Y = particle.StartY = Config.EmitterY + Config.GetVariance(Config.EmitterYVariance);
 
 			// set velocity given angle + speed
-			float angle = (Config.EmitAngle + Config.GetVariance(Config.EmitAngleVariance)) * MilliMath.DEGREES_TO_RADIANS;
+			float angle = (Config.EmitAngle + Config.GetVariance(Config.EmitAngleVariance)) * (float)MilliMath.DegreesToRadians;
 			float speed = Config.Speed + Config.GetVariance(Config.SpeedVariance);
 			particle.VelocityX = speed * (float) Math.Cos(angle);
 			particle.VelocityY = speed * (float) Math.Sin(angle);
@@ -88,8 +88,8 @@ namespace Millipede.Core
 			particle.Scale      = Config.StartScale + Config.GetVariance(Config.StartScaleVariance);
 			particle.ScaleDelta = (endScale - particle.Scale) / lifespan;
 
-			float startRotation   = (Config.StartRotation + Config.GetVariance(Config.StartRotationVariance)) * MilliMath.DEGREES_TO_RADIANS;
-			float endRotation     = (Config.EndRotation + Config.GetVariance(Config.EndRotationVariance)) * MilliMath.DEGREES_TO_RADIANS;
+			float startRotation   = (Config.StartRotation + Config.GetVariance(Config.StartRotationVariance)) * (float)MilliMath.DegreesToRadians;
+			float endRotation     = (Config.EndRotation + Config.GetVariance(Config.EndRotationVariance)) * (float)MilliMath.DegreesToRadians;
 			particle.Rotation     = startRotation;
 			particle.RotationDelta = (endRotation - startRotation) / lifespan;
 
@@ -99,8 +99,8 @@ namespace Millipede.Core
 
 			// The config values are per second in degrees, converted to radians per frame; for
 			// example 60 becomes about 0.0175 per frame.
-			particle.RadialAcceleration = (Config.RadialAcceleration + Config.GetVariance(Config.RadialAccelerationVariance)) * MilliMath.DEGREES_TO_RADIANS / FPS;
-			particle.TangentialAcceleration = (Config.TangentialAcceleration + Config.GetVariance(Config.TangentialAccelerationVariance)) * MilliMath.DEGREES_TO_RADIANS / FPS;
+			particle.RadialAcceleration = (Config.RadialAcceleration + Config.GetVariance(Config.RadialAccelerationVariance)) * (float)MilliMath.DegreesToRadians / FPS;
+			particle.TangentialAcceleration = (Config.TangentialAcceleration + Config.GetVariance(Config.TangentialAccelerationVariance)) * (float)MilliMath.DegreesToRadians / FPS;
 
 			// Runs on reuse too, so a recycled particle is added back to the view after it was
 			// removed on expiry.

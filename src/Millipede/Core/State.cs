@@ -3,10 +3,15 @@ using System;
 namespace Millipede.Core
 {
     /// <summary>
-    /// A state in a state machine; its owner is passed to each hook.
+    /// A state in a state machine; its owner is passed to each hook. Whether it is a component of a
+    /// state-machine or an imperitive state (as a property within the state-machine class, we
+    /// require the state class to specify the base object type)
     /// </summary>
     public interface State<T>
     {
+        /// <summary>
+        /// Enter, Update and Exit each receive the owning object.
+        /// </summary>
         void Enter(T owner);
         void Update(T owner);
         void Exit(T owner);
