@@ -7,6 +7,7 @@ using System.Threading;
 
 using TinyIoC;
 using Millipede.Core;
+using RALTAVIO;
 using Android.Content.Res;
 using Android.Media;
 using Java.IO;

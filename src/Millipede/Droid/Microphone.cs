@@ -207,7 +207,7 @@ namespace Millipede.Droid
 				}
 			}
 
-			EventDispatch.SharedInstance ().Defer (EventDispatchCore.EventNameMicrophoneVoiceDetect);
+			EventDispatch.SharedInstance ().Defer (EventDispatchCore.EventNameMicrophoneVoiceDetect, null);
 		}
 
 		void CancelRecording()
@@ -216,7 +216,7 @@ namespace Millipede.Droid
 				SetState (StateDetectWait);
 			}
 
-			EventDispatch.SharedInstance ().Defer (EventDispatchCore.EventNameMicrophoneVoiceCancel);
+			EventDispatch.SharedInstance ().Defer (EventDispatchCore.EventNameMicrophoneVoiceCancel, null);
 		}
 
 		void CompleteRecording (bool hitMax = false)

@@ -3,7 +3,6 @@ using System;
 using OpenTK;
 
 using Millipede.Core;
-using PointF= Android.Graphics.PointF;
 using Android.Hardware;
 using Android.Runtime;
 using Android.Views;

@@ -3,7 +3,6 @@ using System;
 using Android.Content;
 using Android.Graphics;
 using Android.Hardware;
-using Android.Locations;
 using Android.OS;
 
 using OpenTK;
@@ -49,7 +48,7 @@ namespace Millipede.Droid
             this.textureRef = GL.GenTexture();
             // SurfaceTexture writes into an external OES texture, so this target is used rather
             // than Texture2D.
-            this.target = OpenTK.Graphics.ES20.TextureTarget.TextureExternalOes;
+            this.target = (TextureTarget)OpenTK.Graphics.ES20.All.TextureExternalOes;
 
             TK421Helper.Verify(() =>
             {

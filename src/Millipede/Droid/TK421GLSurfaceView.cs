@@ -5,14 +5,13 @@ using Android.Util;
 using Javax.Microedition.Khronos.Egl;
 using Javax.Microedition.Khronos.Opengles;
 using OpenTK.Graphics.ES20;
-using OpenTK.Platform.Android;
 using Android.Views;
 using Java.Lang;
 using Millipede.Core;
 
 namespace Millipede.Droid
 {
-	public sealed class TK421GLSurfaceView : GLSurfaceView, GLSurfaceView.IRenderer, RALTAVIO.ITK421RenderWindow
+	public sealed class TK421GLSurfaceView : GLSurfaceView, GLSurfaceView.IRenderer, RALTAVIO.ITK421RenderWindow, IRenderingThreadActionQueue
 	{
 		public static int ViewWidth = 0;
 		public static int ViewHeight = 0;
@@ -43,7 +42,7 @@ namespace Millipede.Droid
 		/// <summary>
 		/// Always returns true, so this view consumes every touch sequence.
 		/// </summary>
-		public override Boolean OnTouchEvent (MotionEvent e)
+		public override bool OnTouchEvent (MotionEvent e)
 		{
 			switch (e.ActionMasked) {
 			case MotionEventActions.PointerDown:
@@ -142,6 +141,14 @@ namespace Millipede.Droid
 			// Must be threadsafe
 		}
 
+		/// <summary>
+		/// Runs the action on the GL thread before the next frame.
+		/// </summary>
+		public void OnTheRenderingThread(Action doThis)
+		{
+			QueueEvent(new ActionRunnable(doThis));
+		}
+
 		#endregion
 
 		#region RenderWindow Implementation
@@ -175,6 +182,7 @@ namespace Millipede.Droid
 			commander = new RALTAVIO.TK421Commander(this);
 
 			TinyIoC.TinyIoCContainer.Current.Register<RALTAVIO.TK421Commander>(commander);
+			TinyIoC.TinyIoCContainer.Current.Register<IRenderingThreadActionQueue>(this);
 
 			if (OnCommanderCreated != null) {
 				OnCommanderCreated ();

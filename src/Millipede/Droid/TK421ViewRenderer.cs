@@ -6,6 +6,8 @@ using Xamarin.Forms.Platform.Android;
 using Android.Util;
 using Millipede.Core;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Millipede.Droid.TK421View), typeof(Millipede.Droid.TK421ViewRenderer))]
+
 namespace Millipede.Droid
 {
 	public class TK421ViewRenderer : ViewRenderer<TK421View, TK421GLSurfaceView>

@@ -11,7 +11,6 @@ using Java.Lang;
 
 using Xamarin.Forms;
 
-using Application = Android.Widget.VideoView;
 using Xamarin.Forms.Platform.Android;
 
 using Millipede.Core;

@@ -1,0 +1,10 @@
+// Post-processing: the scene's texture drawn once over the full screen.
+precision mediump float;
+uniform sampler2D tex0;
+varying vec2 vUv;
+varying float vAlpha;
+
+void main()
+{
+    gl_FragColor = texture2D(tex0, vUv) * vAlpha;
+}
