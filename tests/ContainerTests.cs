@@ -1,3 +1,4 @@
+using System.Linq;
 using Millipede.Core;
 using RALTAVIO;
 using TinyIoC;
@@ -16,6 +17,38 @@ namespace Millipede.Tests
 
             var error = Assert.Throws<TinyIoCResolutionException>(() => TinyIoCContainer.Current.Resolve<ITK421RenderWindow>());
             Assert.Contains("RALTAVIO.ITK421RenderWindow", error.Message);
+        }
+
+        [Fact]
+        public void UnregisteredConcreteClassIsBuiltWithItsParameterResolved()
+        {
+            GameHost.Start();
+            var shaders = TinyIoCContainer.Current.Resolve<ShaderManager>();
+            Assert.NotSame(shaders, TinyIoCContainer.Current.Resolve<ShaderManager>());
+            // The shaders load through the registered resource loader.
+            Assert.NotNull(shaders.LoadEffect("Shader.vsh", "FSQ.fsh", true));
+        }
+
+        class Indices : QuadBufferedIndexArray
+        {
+            public Indices() : base(2)
+            {
+            }
+
+            public ushort[] Values => content.Take(BufferSize).ToArray();
+        }
+
+        [Fact]
+        public void IndexArrayIndexesTwoTrianglesOfEachQuad()
+        {
+            GameHost.Start();
+            var indices = new Indices();
+            Assert.True(indices.InsertQuad());
+            Assert.True(indices.InsertQuad());
+            Assert.False(indices.InsertQuad());
+            Assert.Equal(new ushort[] { 0, 1, 2, 2, 1, 3, 4, 5, 6, 6, 5, 7 }, indices.Values);
+            indices.Reset();
+            Assert.Equal(0, indices.BufferSize);
         }
     }
 }
