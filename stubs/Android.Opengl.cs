@@ -1,6 +1,9 @@
 // Stand-in for the Android host: the GL view of Mono.Android that src/Millipede/Droid calls.
 // It gives its renderer a real OpenGL ES 2.0 context: Mesa through EGL's surfaceless platform,
-// an offscreen pbuffer the size of the view, current on the thread that draws.
+// an offscreen pbuffer the size of the view, current on the thread that draws. The device's one
+// context is made once and kept while the process lives, as RALTAVIO's caches of bound buffers,
+// programs and textures assume; each view has its own surface, and a view that is disposed
+// releases the context from its thread.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -58,8 +61,10 @@ namespace Android.Opengl
         [ThreadStatic]
         static GLSurfaceView currentThreadView;
 
+        static IntPtr display, config, context;
+
         IRenderer renderer;
-        IntPtr display, surface, context;
+        IntPtr surface;
         readonly Queue<Java.Lang.IRunnable> events = new Queue<Java.Lang.IRunnable>();
 
         public GLSurfaceView(Android.Content.Context context) : base(context)
@@ -95,27 +100,33 @@ namespace Android.Opengl
         /// </summary>
         public void SurfaceCreated()
         {
-            display = Egl.eglGetPlatformDisplay(0x31DD, IntPtr.Zero, null);
-            int major, minor;
-            if (!Egl.eglInitialize(display, out major, out minor) || !Egl.eglBindAPI(0x30A0))
-                throw new InvalidOperationException("EGL could not be initialised");
+            var first = context == IntPtr.Zero;
+            if (first)
+            {
+                display = Egl.eglGetPlatformDisplay(0x31DD, IntPtr.Zero, null);
+                int major, minor;
+                if (!Egl.eglInitialize(display, out major, out minor) || !Egl.eglBindAPI(0x30A0))
+                    throw new InvalidOperationException("EGL could not be initialised");
 
-            var configs = new IntPtr[1];
-            int count;
-            Egl.eglChooseConfig(display, new[] {
-                0x3033, 0x0001, // EGL_SURFACE_TYPE: EGL_PBUFFER_BIT
-                0x3040, 0x0004, // EGL_RENDERABLE_TYPE: EGL_OPENGL_ES2_BIT
-                0x3024, 8, 0x3023, 8, 0x3022, 8, 0x3021, 8, // red, green, blue, alpha
-                0x3026, 8, // EGL_STENCIL_SIZE
-                0x3038 }, configs, 1, out count);
-            if (count < 1)
-                throw new InvalidOperationException("No EGL config for GL ES 2.0 with RGBA8 and stencil");
+                var configs = new IntPtr[1];
+                int count;
+                Egl.eglChooseConfig(display, new[] {
+                    0x3033, 0x0001, // EGL_SURFACE_TYPE: EGL_PBUFFER_BIT
+                    0x3040, 0x0004, // EGL_RENDERABLE_TYPE: EGL_OPENGL_ES2_BIT
+                    0x3024, 8, 0x3023, 8, 0x3022, 8, 0x3021, 8, // red, green, blue, alpha
+                    0x3026, 8, // EGL_STENCIL_SIZE
+                    0x3038 }, configs, 1, out count);
+                if (count < 1)
+                    throw new InvalidOperationException("No EGL config for GL ES 2.0 with RGBA8 and stencil");
+                config = configs[0];
+                context = Egl.eglCreateContext(display, config, IntPtr.Zero, new[] { 0x3098, 2, 0x3038 });
+            }
 
-            context = Egl.eglCreateContext(display, configs[0], IntPtr.Zero, new[] { 0x3098, 2, 0x3038 });
-            surface = Egl.eglCreatePbufferSurface(display, configs[0], new[] { 0x3057, Width, 0x3056, Height, 0x3038 });
+            surface = Egl.eglCreatePbufferSurface(display, config, new[] { 0x3057, Width, 0x3056, Height, 0x3038 });
             MakeCurrent();
-            new OpenTK.Graphics.GraphicsContext(new OpenTK.ContextHandle(context), Egl.eglGetProcAddress,
-                () => new OpenTK.ContextHandle(Egl.eglGetCurrentContext())).LoadAll();
+            if (first)
+                new OpenTK.Graphics.GraphicsContext(new OpenTK.ContextHandle(context), Egl.eglGetProcAddress,
+                    () => new OpenTK.ContextHandle(Egl.eglGetCurrentContext())).LoadAll();
 
             renderer.OnSurfaceCreated(null, new Javax.Microedition.Khronos.Egl.EGLConfig());
             renderer.OnSurfaceChanged(null, Width, Height);
@@ -164,14 +175,15 @@ namespace Android.Opengl
 
         protected override void Dispose(bool disposing)
         {
-            if (context == IntPtr.Zero)
+            if (surface == IntPtr.Zero)
                 return;
-            Egl.eglMakeCurrent(display, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
-            Egl.eglDestroySurface(display, surface);
-            Egl.eglDestroyContext(display, context);
-            context = IntPtr.Zero;
             if (currentThreadView == this)
+            {
+                Egl.eglMakeCurrent(display, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
                 currentThreadView = null;
+            }
+            Egl.eglDestroySurface(display, surface);
+            surface = IntPtr.Zero;
         }
 
         static class Egl
@@ -186,7 +198,6 @@ namespace Android.Opengl
             [DllImport(Lib)] public static extern IntPtr eglCreatePbufferSurface(IntPtr display, IntPtr config, int[] attribs);
             [DllImport(Lib)] public static extern bool eglMakeCurrent(IntPtr display, IntPtr draw, IntPtr read, IntPtr context);
             [DllImport(Lib)] public static extern bool eglDestroySurface(IntPtr display, IntPtr surface);
-            [DllImport(Lib)] public static extern bool eglDestroyContext(IntPtr display, IntPtr context);
             [DllImport(Lib)] public static extern IntPtr eglGetProcAddress(string name);
             [DllImport(Lib)] public static extern IntPtr eglGetCurrentContext();
         }

@@ -22,11 +22,13 @@ namespace Millipede.Tests
         [Fact]
         public void UnregisteredConcreteClassIsBuiltWithItsParameterResolved()
         {
-            GameHost.Start();
-            var shaders = TinyIoCContainer.Current.Resolve<ShaderManager>();
-            Assert.NotSame(shaders, TinyIoCContainer.Current.Resolve<ShaderManager>());
-            // The shaders load through the registered resource loader.
-            Assert.NotNull(shaders.LoadEffect("Shader.vsh", "FSQ.fsh", true));
+            using (GameHost.Start())
+            {
+                var shaders = TinyIoCContainer.Current.Resolve<ShaderManager>();
+                Assert.NotSame(shaders, TinyIoCContainer.Current.Resolve<ShaderManager>());
+                // The shaders load through the registered resource loader.
+                Assert.NotNull(shaders.LoadEffect("Shader.vsh", "FSQ.fsh", true));
+            }
         }
 
         class Indices : QuadBufferedIndexArray
@@ -41,14 +43,16 @@ namespace Millipede.Tests
         [Fact]
         public void IndexArrayIndexesTwoTrianglesOfEachQuad()
         {
-            GameHost.Start();
-            var indices = new Indices();
-            Assert.True(indices.InsertQuad());
-            Assert.True(indices.InsertQuad());
-            Assert.False(indices.InsertQuad());
-            Assert.Equal(new ushort[] { 0, 1, 2, 2, 1, 3, 4, 5, 6, 6, 5, 7 }, indices.Values);
-            indices.Reset();
-            Assert.Equal(0, indices.BufferSize);
+            using (GameHost.Start())
+            {
+                var indices = new Indices();
+                Assert.True(indices.InsertQuad());
+                Assert.True(indices.InsertQuad());
+                Assert.False(indices.InsertQuad());
+                Assert.Equal(new ushort[] { 0, 1, 2, 2, 1, 3, 4, 5, 6, 6, 5, 7 }, indices.Values);
+                indices.Reset();
+                Assert.Equal(0, indices.BufferSize);
+            }
         }
     }
 }

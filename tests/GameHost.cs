@@ -13,10 +13,12 @@ namespace Millipede.Tests
 {
     /// <summary>
     /// Starts the framework as the example does, on a view of 1024x768 pixels (scale 1), and plays
-    /// Android's part: frames, touches and reading back what was drawn.
+    /// Android's part: frames, touches and reading back what was drawn. Disposing it lets the
+    /// next test's thread take the GL context.
     /// </summary>
-    sealed class GameHost
+    sealed class GameHost : IDisposable
     {
+        TK421ViewRenderer renderer;
         public TK421View View;
         public TK421GLSurfaceView Surface;
         public TK421Commander Commander;
@@ -46,10 +48,16 @@ namespace Millipede.Tests
                     return true;
                 }
             };
-            host.Surface = ((TK421ViewRenderer)Platform.CreateRendererWithContext(host.View, Xamarin.Forms.Forms.Context)).Control;
+            host.renderer = (TK421ViewRenderer)Platform.CreateRendererWithContext(host.View, Xamarin.Forms.Forms.Context);
+            host.Surface = host.renderer.Control;
             host.Surface.Layout(0, 0, width, height);
             host.Surface.SurfaceCreated();
             return host;
+        }
+
+        public void Dispose()
+        {
+            renderer.Dispose();
         }
 
         public DisplayObject Load(string template, float x, float y)

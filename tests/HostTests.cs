@@ -15,61 +15,69 @@ namespace Millipede.Tests
         [Fact]
         public void FrameDrawsTheSpriteWhereScreenFitPutsIt()
         {
-            var host = GameHost.Start(960, 640);
-            host.Load("red", 256, 384);
-            host.Frame();
+            using (var host = GameHost.Start(960, 640))
+            {
+                host.Load("red", 256, 384);
+                host.Frame();
 
-            // ScaleToFit: 1024x768 on 960x640 is scale 5/6 with 53 pixels each side, so the 32x32
-            // sprite at (256, 384) covers pixels (266..293, 320..346).
-            Assert.Equal(new byte[] { 255, 0, 0, 255 }, host.Pixel(280, 333));
-            Assert.Equal(new byte[] { 0, 0, 0, 255 }, host.Pixel(262, 333));
-            Assert.Equal(new byte[] { 0, 0, 0, 255 }, host.Pixel(280, 350));
+                // ScaleToFit: 1024x768 on 960x640 is scale 5/6 with 53 pixels each side, so the
+                // 32x32 sprite at (256, 384) covers pixels (266..293, 320..346).
+                Assert.Equal(new byte[] { 255, 0, 0, 255 }, host.Pixel(280, 333));
+                Assert.Equal(new byte[] { 0, 0, 0, 255 }, host.Pixel(262, 333));
+                Assert.Equal(new byte[] { 0, 0, 0, 255 }, host.Pixel(280, 350));
+            }
         }
 
         [Fact]
         public void ResourceLoaderReadsAssets()
         {
-            GameHost.Start();
-            var loader = new TK421ResourceLoader();
+            using (GameHost.Start())
+            {
+                var loader = new TK421ResourceLoader();
 
-            var texture = loader.CreateTexture("assets/example/atlas.png", false);
-            Assert.Equal(new System.Drawing.SizeF(64, 64), texture.Dimensions);
-            Assert.Null(loader.CreateTexture("assets/example/missing.png", false));
-            Assert.Equal(new[] { "atlas" }, loader.GetFileNamesInResourceFolder("png", "assets/example"));
-            Assert.Contains("\"movieclips\"", loader.LoadStringResource("assets/example/library.json"));
-            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, loader.LoadBinaryResource("assets/example/atlas.png").Take(4));
+                var texture = loader.CreateTexture("assets/example/atlas.png", false);
+                Assert.Equal(new System.Drawing.SizeF(64, 64), texture.Dimensions);
+                Assert.Null(loader.CreateTexture("assets/example/missing.png", false));
+                Assert.Equal(new[] { "atlas" }, loader.GetFileNamesInResourceFolder("png", "assets/example"));
+                Assert.Contains("\"movieclips\"", loader.LoadStringResource("assets/example/library.json"));
+                Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, loader.LoadBinaryResource("assets/example/atlas.png").Take(4));
+            }
         }
 
         [Fact]
         public void TouchOnTheButtonRunsItsActionAndATouchElsewhereDoesNot()
         {
-            var host = GameHost.Start();
-            var pressed = 0;
-            host.Node.AddButton(host.Load("button", 640, 320), () => pressed++);
-            host.Frame();
+            using (var host = GameHost.Start())
+            {
+                var pressed = 0;
+                host.Node.AddButton(host.Load("button", 640, 320), () => pressed++);
+                host.Frame();
 
-            host.Touch(MotionEventActions.Down, 100, 100);
-            host.Touch(MotionEventActions.Up, 100, 100);
-            Assert.Equal(0, pressed);
+                host.Touch(MotionEventActions.Down, 100, 100);
+                host.Touch(MotionEventActions.Up, 100, 100);
+                Assert.Equal(0, pressed);
 
-            host.Touch(MotionEventActions.Down, 700, 380);
-            host.Touch(MotionEventActions.Up, 700, 380);
-            Assert.Equal(1, pressed);
+                host.Touch(MotionEventActions.Down, 700, 380);
+                host.Touch(MotionEventActions.Up, 700, 380);
+                Assert.Equal(1, pressed);
+            }
         }
 
         [Fact]
         public void CameraFrameIsLatchedOnTheDrawingThread()
         {
-            var host = GameHost.Start();
-            var texture = new TK421ResourceLoader().CreateCameraTexture();
-            texture.StartCapture();
-            var camera = Android.Hardware.Camera.LastOpened;
+            using (var host = GameHost.Start())
+            {
+                var texture = new TK421ResourceLoader().CreateCameraTexture();
+                texture.StartCapture();
+                var camera = Android.Hardware.Camera.LastOpened;
 
-            camera.PostPreviewFrame();
-            Assert.Equal(0, camera.PreviewTexture.UpdatedFrames);
-            host.Frame();
-            Assert.Equal(1, camera.PreviewTexture.UpdatedFrames);
-            texture.Release();
+                camera.PostPreviewFrame();
+                Assert.Equal(0, camera.PreviewTexture.UpdatedFrames);
+                host.Frame();
+                Assert.Equal(1, camera.PreviewTexture.UpdatedFrames);
+                texture.Release();
+            }
         }
     }
 }

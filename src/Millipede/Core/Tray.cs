@@ -47,11 +47,11 @@ namespace Millipede.Core
 		public TrayStateChangedEvent TrayStateChanged;
 
 		/// <summary>
-		/// Easing tables sampled once per frame, so 30f gives a half-second slide at 60 fps.
+		/// Easing tables sampled once per frame, so 30 gives a half-second slide at 60 fps.
 		/// </summary>
-		public float[] TrayTransitionIn = EasingFuncs.SinEaseOut (30f);
-		public float[] TrayTransitionOut = EasingFuncs.SinEaseOut (30f);
-		public float[] TrayTransitionReveal = EasingFuncs.SinEaseInOut (80f);
+		public float[] TrayTransitionIn = EasingFuncs.SinEaseOut (30);
+		public float[] TrayTransitionOut = EasingFuncs.SinEaseOut (30);
+		public float[] TrayTransitionReveal = EasingFuncs.SinEaseInOut (80);
 
 		bool enabled;
 		public bool Enabled{
@@ -315,7 +315,7 @@ namespace Millipede.Core
 					break;
 
 				case TrayState.TransitionIn:
-					this.Tween ( View, new { X = DefaultPosition.X, Y = DefaultPosition.Y }, TrayTransitionIn, RepeatMode.None, onComplete: delegate {
+					this.Tween ( View, new { X = DefaultPosition.X, Y = DefaultPosition.Y }, TrayTransitionIn, RepeatMode.None, onCompletion: delegate {
 						ChangeState ( TrayState.Active );
 					});
 					break;
@@ -330,8 +330,8 @@ namespace Millipede.Core
 						// scroll a second time.
 						scrollX = ScrollBehaviour.MaxScroll.X;
 
-						this.Tween (View, new { X = DefaultPosition.X, Y = DefaultPosition.Y }, TrayTransitionIn, RepeatMode.None, onComplete: delegate {
-							this.Tween ( this, new { ScrollX = 0f }, TrayTransitionReveal, RepeatMode.None, onComplete: delegate {
+						this.Tween (View, new { X = DefaultPosition.X, Y = DefaultPosition.Y }, TrayTransitionIn, RepeatMode.None, onCompletion: delegate {
+							this.Tween ( this, new { ScrollX = 0f }, TrayTransitionReveal, RepeatMode.None, onCompletion: delegate {
 								ChangeState ( TrayState.Active );
 								HighlightTrayItems();
 							});
@@ -340,7 +340,7 @@ namespace Millipede.Core
 					}
 					else{
 						// We're already revealed
-						this.Tween (View, new { X = DefaultPosition.X, Y = DefaultPosition.Y }, TrayTransitionIn, RepeatMode.None, onComplete: delegate {
+						this.Tween (View, new { X = DefaultPosition.X, Y = DefaultPosition.Y }, TrayTransitionIn, RepeatMode.None, onCompletion: delegate {
 							ChangeState ( TrayState.Active );
 							HighlightTrayItems();
 						});
@@ -354,7 +354,7 @@ namespace Millipede.Core
 					break;
 
 				case TrayState.TransitionOut:
-					this.Tween ( View, new { X = OffStagePosition.X, Y = OffStagePosition.Y }, TrayTransitionOut, RepeatMode.None, onComplete: delegate {
+					this.Tween ( View, new { X = OffStagePosition.X, Y = OffStagePosition.Y }, TrayTransitionOut, RepeatMode.None, onCompletion: delegate {
 						ChangeState( TrayState.OffStage );
 					});
 					break;

@@ -150,7 +150,7 @@ namespace Millipede.Core
 
 					// ReturnToTrayComplete fires before InTray, so the tray moves the view back
 					// into the masked layer before the snap.
-					repositionTween = this.Tween (this, new { ReturnToTrayUpdate = 1f }, ReturnToTrayTransition, RepeatMode.None, 0, onComplete: delegate {
+					repositionTween = this.Tween (this, new { ReturnToTrayUpdate = 1f }, ReturnToTrayTransition, RepeatMode.None, 0, onCompletion: delegate {
 						if( ReturnToTrayComplete != null )
 						{
 							ReturnToTrayComplete( this );
@@ -170,7 +170,7 @@ namespace Millipede.Core
 
 					// Grows back to the scale it had before, starting from RespawnScaleFrom, which
 					// is half size by default.
-					scaleTween = this.Tween ( ItemClip, new { Scale = previousScale }, RespawnScaleTransition, RepeatMode.None, 0, onComplete: delegate {
+					scaleTween = this.Tween ( ItemClip, new { Scale = previousScale }, RespawnScaleTransition, RepeatMode.None, 0, onCompletion: delegate {
 						ChangeState ( TrayItemState.InTray );
 					});
 					break;
