@@ -19,6 +19,7 @@ namespace Millipede.Tests
     sealed class GameHost : IDisposable
     {
         TK421ViewRenderer renderer;
+        long time;
         public TK421View View;
         public TK421GLSurfaceView Surface;
         public TK421Commander Commander;
@@ -80,7 +81,7 @@ namespace Millipede.Tests
         /// </summary>
         public void Touch(MotionEventActions action, float x, float y)
         {
-            Surface.OnTouchEvent(MotionEvent.Obtain(0, 0, action, x, y, 0));
+            Surface.OnTouchEvent(MotionEvent.Obtain(0, time += 16, action, x, y, 0));
             Frame();
         }
 
