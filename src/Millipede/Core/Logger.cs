@@ -5,7 +5,6 @@ namespace Millipede.Core
 {
 	/// <summary>
 	/// Leveled logger. Two-argument calls print only when Level is at or above the call's level.
-	/// Output has an empty body, so nothing is written from here.
 	/// </summary>
 	public class Logger : ILogger
 	{
@@ -144,6 +143,7 @@ namespace Millipede.Core
 		
 		void Output( string level, string tagSuffix, string message )
 		{
+			InternalOutput( level, tagSuffix, message );
 		}
 		
 		void InternalOutput( string level, string tagSuffix, string message )
