@@ -60,9 +60,9 @@ namespace Millipede.Core
 
 			Time += TickValue;
 
-			// Time == 0 is reached only when running backwards. In PingPong, flipping and stepping
-			// back replays the end frame. With Duration 4, Time goes 0,1,2,3,3,2,1,0,0,1.
-			if (Time >= Duration || Time == 0) {
+			// Time below 0 is reached only when running backwards. In PingPong, flipping and
+			// stepping back replays the end frame. With Duration 4, Time goes 0,1,2,3,3,2,1,0,0,1.
+			if (Time >= Duration || Time < 0) {
 				if (RepeatMode == RepeatMode.PingPong) {
 					TickValue = -TickValue;
 					Time += TickValue;
