@@ -113,7 +113,8 @@ namespace RALTAVIO
 
 				resource.Release ();
 
-				CurrentPool.ActiveResources.Remove (resource);
+				foreach (var pool in ResourcePools)
+					pool.ActiveResources.Remove (resource);
 			} else {
 				resource.Handles--;
 				logger.V ("$ReleaseResource", "--- Resource handle released: {0} ({1} remaining)", resource.Description, resource.Handles);
@@ -144,7 +145,10 @@ namespace RALTAVIO
 
 			resource.Release ();
 
-			CurrentPool.ActiveResources.Remove (resource);
+			// The resource may sit in a pool below the current one, as FindResource searches them
+			// all.
+			foreach (var pool in ResourcePools)
+				pool.ActiveResources.Remove (resource);
 		}
 
 		/// <summary>

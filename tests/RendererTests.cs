@@ -1,0 +1,266 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Millipede.Core;
+using OpenTK;
+using RALTAVIO;
+using Xunit;
+
+namespace Millipede.Tests
+{
+    /// <summary>
+    /// The jobs of the RALTAVIO renderer, drawn through the stack that the example builds and read
+    /// back from the GL context (1024x768 pixels, scale 1).
+    /// </summary>
+    public class RendererTests
+    {
+        static readonly byte[] Red = { 255, 0, 0, 255 }, Blue = { 0, 0, 255, 255 }, Black = { 0, 0, 0, 255 };
+
+        static GameHost Start(string resource = "library.json", LibraryManager.LibraryFormat format = LibraryManager.LibraryFormat.JSON)
+        {
+            var host = GameHost.Start();
+            host.Commander.LibraryManager.LoadLibrary(resource, "test", format: format);
+            return host;
+        }
+
+        static DisplayObject Show(GameHost host, string template, float x, float y)
+        {
+            var clip = host.Commander.LoadFromTemplate(template);
+            clip.X = x;
+            clip.Y = y;
+            host.Node.View.AddChild(clip);
+            return clip;
+        }
+
+        static void AssertTemplates(LibraryManager library)
+        {
+            var sprite = library.LoadFromTemplate("red");
+            Assert.IsType<ImageDisplayObject>(sprite);
+            // The sheet grows every image by half a pixel on each side.
+            Assert.Equal(new SizeF(33, 33), sprite.GetBounds().Size);
+
+            var pair = Assert.IsType<AnimatedDisplayObject>(library.LoadFromTemplate("pair"));
+            Assert.Equal(new PointF(40, 0), pair.GetByInstanceName("right").Position);
+            Assert.Equal("red", pair.GetByInstanceName("left").Template);
+            Assert.Equal(3, ((AnimatedDisplayObject)library.LoadFromTemplate("walk")).TotalFramesForLabel("last") + 2);
+
+            Assert.Null(library.LoadFromTemplate("missing"));
+            Assert.False(library.TemplateExists("missing"));
+        }
+
+        [Fact]
+        public void JsonLibraryGivesSpritesAndClipsUntilUnloaded()
+        {
+            using (var host = Start())
+            {
+                var library = host.Commander.LibraryManager;
+                AssertTemplates(library);
+
+                library.UnloadLibrary("library.json");
+                Assert.False(library.TemplateExists("red"));
+                Assert.Null(library.LoadFromTemplate("pair"));
+            }
+        }
+
+        static void String(BinaryWriter writer, string[] strings, string value)
+        {
+            writer.Write((ushort)(Array.IndexOf(strings, value) + 1));
+        }
+
+        [Fact]
+        public void BinaryLibraryGivesTheSameTemplates()
+        {
+            // The JSON library's sprites and its "pair" and "walk" clips, in the binary format.
+            var strings = new[] { "atlas", "red", "blue", "left", "right", "body", "pair", "walk", "first", "last" };
+            var data = new MemoryStream();
+            using (var writer = new BinaryWriter(data))
+            {
+                writer.Write(0);
+                writer.Write(0);
+                writer.Write((ushort)strings.Length);
+                foreach (var s in strings)
+                {
+                    writer.Write((ushort)s.Length);
+                    writer.Write(Encoding.UTF8.GetBytes(s));
+                }
+                writer.Write((ushort)1);
+                String(writer, strings, "atlas");
+                writer.Write(64f);
+                writer.Write(1f);
+                writer.Write((ushort)2);
+                foreach (var image in new[] { new { name = "red", u = 0f }, new { name = "blue", u = 0.5f } })
+                {
+                    String(writer, strings, image.name);
+                    foreach (var f in new[] { 0f, 0f, 32f, 32f, image.u, 0f, image.u + 0.5f, 0.5f })
+                        writer.Write(f);
+                }
+                var entries = new[] { new { t = "red", n = "left", x = 0f }, new { t = "blue", n = "right", x = 40f }, new { t = "red", n = "body", x = 0f } };
+                writer.Write((ushort)entries.Length);
+                foreach (var entry in entries)
+                {
+                    String(writer, strings, entry.t);
+                    String(writer, strings, entry.n);
+                    foreach (var f in new[] { entry.x, 0f, 1f, 0f, 0f, 1f, 1f })
+                        writer.Write(f);
+                    writer.Write((ushort)0);
+                }
+                writer.Write((ushort)2);
+                writer.Write((ushort)2);
+                writer.Write((ushort)1);
+                writer.Write((ushort)2);
+                writer.Write((ushort)1);
+                writer.Write((ushort)3);
+                writer.Write((ushort)2);
+                String(writer, strings, "pair");
+                writer.Write((ushort)1);
+                writer.Write((ushort)1);
+                writer.Write((ushort)0);
+                String(writer, strings, "walk");
+                writer.Write((ushort)3);
+                writer.Write(new ushort[] { 2, 2, 2 }.SelectMany(BitConverter.GetBytes).ToArray());
+                writer.Write((ushort)2);
+                String(writer, strings, "first");
+                writer.Write((ushort)1);
+                String(writer, strings, "last");
+                writer.Write((ushort)3);
+            }
+            File.WriteAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets", "assets", "test", "library.bin"), data.ToArray());
+
+            using (var host = Start("library.bin", LibraryManager.LibraryFormat.TK421Binary))
+                AssertTemplates(host.Commander.LibraryManager);
+        }
+
+        [Fact]
+        public void SceneGraphPlacesChildrenUnderTheirParents()
+        {
+            var parent = new DisplayObject { X = 100, Y = 50 };
+            var a = new DisplayObject { Name = "a" };
+            var b = new DisplayObject { Name = "b", X = 10, Y = 20 };
+            var c = new DisplayObject { Name = "c" };
+            parent.AddChild(a);
+            parent.AddChild(b);
+            parent.InsertChildAt(c, 0);
+            Assert.Equal(new[] { "c", "a", "b" }, parent.Children.Select(o => o.Name));
+            parent.BringToFront(c);
+            Assert.Equal(new[] { "a", "b", "c" }, parent.Children.Select(o => o.Name));
+            parent.RemoveChild(a);
+            Assert.Null(a.Parent);
+            Assert.Same(b, parent.GetByInstanceName("b"));
+            b.AddChild(new DisplayObject { Name = "deep" });
+            Assert.NotNull(parent.FindByInstanceName("deep"));
+
+            Assert.Equal(new PointF(115, 75), b.LocalToGlobal(5, 5));
+            var local = b.GlobalToLocal(new PointF(115, 75));
+            Assert.Equal(5f, local.X, 3);
+            Assert.Equal(5f, local.Y, 3);
+            parent.Scale = 2;
+            Assert.Equal(new PointF(120, 90), b.LocalToGlobal(0, 0));
+            b.Rotation = (float)(Math.PI / 2);
+            var turned = b.LocalToGlobal(1, 0);
+            Assert.Equal(120f, turned.X, 3);
+            Assert.Equal(92f, turned.Y, 3);
+            b.Alpha = 0.5f;
+            b.Visible = false;
+            Assert.Equal(0.5f, b.Alpha);
+            Assert.False(b.Visible);
+        }
+
+        [Fact]
+        public void BoundsOfASpriteInItsParentAndTheWorld()
+        {
+            using (var host = Start())
+            {
+                var parent = new DisplayObject { X = 100, Y = 50 };
+                var sprite = host.Commander.LoadFromTemplate("red");
+                sprite.X = 10;
+                parent.AddChild(sprite);
+                host.Node.View.AddChild(parent);
+
+                Assert.Equal(new RectangleF(9.5f, -0.5f, 33, 33), sprite.GetBounds(parent));
+                var world = sprite.GetBoundsInWorldSpace();
+                // The root sits at minus half the screen, so world space is centred.
+                Assert.Equal(new RectangleF(109.5f - 512, 49.5f - 384, 33, 33), world);
+            }
+        }
+
+        [Fact]
+        public void ClipStepsThroughItsFramesLabelsAndActions()
+        {
+            using (var host = Start())
+            {
+                var walk = (AnimatedDisplayObject)Show(host, "walk", 0, 0);
+                var seen = new System.Collections.Generic.List<int>();
+                var actions = 0;
+                var completed = 0;
+                walk.AddAction(() => actions++, "last", 1);
+                walk.Play();
+                seen.Add(walk.CurrentFrame);
+                for (var i = 0; i < 3; i++)
+                {
+                    host.Commander.UpdateAnimation();
+                    seen.Add(walk.CurrentFrame);
+                }
+                Assert.Equal(new[] { 1, 2, 3, 1 }, seen);
+                Assert.Equal(1, actions);
+                Assert.Equal(new PointF(0, 0), walk.GetByInstanceName("body").Position);
+
+                walk.GotoAndStop("last");
+                Assert.Equal("last", walk.CurrentLabel);
+                Assert.Equal("blue", walk.GetByInstanceName("body").Template);
+                host.Commander.UpdateAnimation();
+                Assert.Equal(3, walk.CurrentFrame);
+
+                walk.GotoAndPlay(2, 3, AnimatedDisplayObject.AnimationPlayOnce, clip => completed++);
+                host.Commander.UpdateAnimation();
+                host.Commander.UpdateAnimation();
+                host.Commander.UpdateAnimation();
+                Assert.Equal(3, walk.CurrentFrame);
+                Assert.Equal(1, completed);
+                Assert.False(walk.Playing);
+            }
+        }
+
+        [Fact]
+        public void BlockDrawsItsColourOverItsArea()
+        {
+            using (var host = Start())
+            {
+                host.Node.View.AddChild(new Block1138DisplayObject(new Vector2(100, 100), new Vector2(50, 40), Color.Lime));
+                host.Frame();
+                Assert.Equal(new byte[] { 0, 255, 0, 255 }, host.Pixel(125, 120));
+                Assert.Equal(new byte[] { 0, 255, 0, 255 }, host.Pixel(101, 139));
+                Assert.Equal(Black, host.Pixel(151, 120));
+                Assert.Equal(Black, host.Pixel(125, 141));
+            }
+        }
+
+        [Fact]
+        public void GradientRunsFromItsFirstColourToItsSecond()
+        {
+            using (var host = Start())
+            {
+                host.Node.View.AddChild(new GradientDisplayObject(new Vector2(100, 100), new Vector2(200, 50), Color.Red, Color.Blue));
+                host.Frame();
+                var left = host.Pixel(102, 125);
+                var right = host.Pixel(297, 125);
+                Assert.True(left[0] > 240 && left[2] < 15, string.Join(",", left));
+                Assert.True(right[2] > 240 && right[0] < 15, string.Join(",", right));
+            }
+        }
+
+        [Fact]
+        public void CharacterSendsNestedClipsToItsFrameLabel()
+        {
+            using (var host = Start())
+            {
+                var character = CharacterDisplayObject.FromAnimatedDisplayObject((AnimatedDisplayObject)host.Commander.LoadFromTemplate("hero"), "last");
+                var legs = (AnimatedDisplayObject)character.GetByInstanceName("legs");
+                Assert.Equal(3, legs.CurrentFrame);
+                Assert.Equal("blue", legs.GetByInstanceName("body").Template);
+                Assert.Equal(1, ((AnimatedDisplayObject)character.GetByInstanceName("hat")).CurrentFrame);
+            }
+        }
+    }
+}
