@@ -262,5 +262,178 @@ namespace Millipede.Tests
                 Assert.Equal(1, ((AnimatedDisplayObject)character.GetByInstanceName("hat")).CurrentFrame);
             }
         }
+
+        static bool IsRed(byte[] pixel)
+        {
+            return pixel[0] > 200 && pixel[1] < 40 && pixel[2] < 40;
+        }
+
+        [Fact]
+        public void MeshesDrawTheirTextureMoveARowAndSplitInTwo()
+        {
+            using (var host = Start())
+            {
+                var mesh = host.Commander.LibraryManager.MeshFromImage("red", 2, 2);
+                mesh.X = 100;
+                mesh.Y = 100;
+                host.Node.View.AddChild(mesh);
+                host.Frame();
+                Assert.True(IsRed(host.Pixel(116, 116)));
+                Assert.Equal(Black, host.Pixel(116, 145));
+
+                foreach (var u in new[] { 0f, 0.5f, 1f })
+                    mesh.SetY(u, 1f, 20f);
+                host.Frame();
+                Assert.True(IsRed(host.Pixel(116, 145)));
+
+                var sprite = (ImageDisplayObject)host.Commander.LoadFromTemplate("red");
+                var whole = new SliceableMeshDisplayObject(sprite.Texture, sprite);
+                var halves = whole.SplitMiddle();
+                Assert.Equal(2, halves.Length);
+                halves[0].X = 300;
+                halves[0].Y = 100;
+                halves[1].X = 340;
+                halves[1].Y = 100;
+                host.Node.View.AddChild(halves[0]);
+                host.Node.View.AddChild(halves[1]);
+                host.Frame();
+                // Each half covers 16 pixels of the 32, with the 40 pixel gap between them.
+                Assert.True(IsRed(host.Pixel(308, 116)) ^ IsRed(host.Pixel(324, 116)));
+                Assert.True(IsRed(host.Pixel(348, 116)) ^ IsRed(host.Pixel(364, 116)));
+                Assert.Equal(Black, host.Pixel(335, 116));
+            }
+        }
+
+        [Fact]
+        public void RenderTextureShowsWhatWasRenderedIntoItUntilClearedOrErased()
+        {
+            using (var host = Start())
+            {
+                var layer = new RenderTextureDisplayObject(new Rectangle(100, 100, 64, 64));
+                host.Node.View.AddChild(layer);
+                // Drawn in the same world space as the layer: the root's origin is the screen's
+                // top-left corner.
+                var stage = new DisplayObject { X = -512, Y = -384 };
+                var block = new Block1138DisplayObject(new Vector2(100, 100), new Vector2(64, 64), Color.Red);
+                stage.AddChild(block);
+
+                layer.RenderObjectToTexture(stage);
+                host.Frame();
+                Assert.True(IsRed(host.Pixel(132, 132)));
+                Assert.Equal(Black, host.Pixel(170, 132));
+
+                layer.Clear();
+                host.Frame();
+                Assert.False(IsRed(host.Pixel(132, 132)));
+
+                layer.RenderObjectToTexture(stage);
+                layer.EraseObjectFromTexture(stage, false);
+                host.Frame();
+                Assert.False(IsRed(host.Pixel(132, 132)));
+            }
+        }
+
+        [Fact]
+        public void PostProcessingDrawsTheSceneThroughTheFullScreenShader()
+        {
+            using (var host = Start())
+            {
+                // Centred vertically, so it lands in the same place whichever way the texture is read.
+                host.Node.View.AddChild(new Block1138DisplayObject(new Vector2(100, 334), new Vector2(100, 100), Color.Red));
+                var target = new PostProcessingRenderTarget(new Rectangle(0, 0, 1024, 768), host.Commander.Screen.CreateView());
+                target.InitialiseState();
+                OpenTK.Graphics.ES20.GL.ClearColor(0, 0, 1, 1);
+                OpenTK.Graphics.ES20.GL.Clear(OpenTK.Graphics.ES20.ClearBufferMask.ColorBufferBit);
+
+                target.BeginRender();
+                host.Commander.ExternalRender();
+                target.EndRender();
+
+                Assert.True(IsRed(host.Pixel(150, 384)));
+                Assert.Equal(Black, host.Pixel(500, 384));
+                target.Dispose();
+            }
+        }
+
+        [Fact]
+        public void MaskShowsOnlyTheChildrenInsideIt()
+        {
+            using (var host = Start())
+            {
+                var masked = new DisplayObject();
+                var mask = new Block1138DisplayObject(new Vector2(100, 100), new Vector2(100, 100), Color.White) { Visible = false };
+                host.Node.View.AddChild(mask);
+                masked.MaskObject = mask;
+                masked.AddChild(new Block1138DisplayObject(new Vector2(120, 120), new Vector2(40, 40), Color.Red));
+                masked.AddChild(new Block1138DisplayObject(new Vector2(300, 120), new Vector2(40, 40), Color.Red));
+                host.Node.View.AddChild(masked);
+                host.Frame();
+
+                Assert.True(IsRed(host.Pixel(140, 140)));
+                Assert.Equal(Black, host.Pixel(320, 140));
+                Assert.Equal(Black, host.Pixel(110, 110));
+            }
+        }
+
+        [Fact]
+        public void ShadersIncludeFilesAndTexturesComeFromColoursDataOrTheFallback()
+        {
+            using (var host = Start())
+            {
+                File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "assets", "Include.vsh"), "#include \"Shader.vsh\"\n");
+                var effect = host.Commander.EffectManager.LoadEffect("Include.vsh", "Shader.fsh", true);
+                Assert.True(effect.HasUniform("proj") && effect.HasUniform("tex0"));
+                Assert.False(effect.HasUniform("missing"));
+                Assert.Throws<FileNotFoundException>(() => host.Commander.EffectManager.LoadEffect("Missing.vsh", "Shader.fsh", true));
+
+                var textures = host.Commander.TextureManager;
+                var magenta = textures.CreateTexture(4, 4, Color.Magenta);
+                Assert.Equal(new SizeF(4, 4), magenta.Dimensions);
+                var stripes = textures.CreateTextureFromData(new byte[] { 255, 0, 0, 255, 0, 0, 255, 255 }, 2, 1);
+                host.Node.View.AddChild(new ImageDisplayObject(magenta, new Vector2(10, 10), new Vector2(20, 20)));
+                host.Node.View.AddChild(new ImageDisplayObject(stripes, new Vector2(100, 10), new Vector2(40, 20)));
+                host.Frame();
+                Assert.Equal(new byte[] { 255, 0, 255, 255 }, host.Pixel(20, 20));
+                Assert.True(IsRed(host.Pixel(103, 20)));
+                Assert.Equal(Blue, host.Pixel(137, 20));
+
+                var missing = textures.LoadFromResource("missing", "assets/test", false);
+                Assert.Same(missing, textures.LoadFromResource("also-missing", "assets/test", false));
+                Assert.Equal(new SizeF(1, 1), missing.Dimensions);
+            }
+        }
+
+        [Fact]
+        public void ResourcesLiveUntilTheirLastHandleIsReleased()
+        {
+            using (var host = Start())
+            {
+                ResourcePool.PushState("level");
+                var level = ResourcePool.CurrentPool;
+                var texture = host.Commander.TextureManager.CreateTexture(1, 1, Color.Red);
+                texture.Identifier = "level-texture";
+                Assert.Same(texture, ResourcePool.GetResource<Texture>("level-texture"));
+                Assert.Equal(2, texture.Handles);
+
+                ResourcePool.ReleaseResource(texture);
+                Assert.Contains(texture, level.ActiveResources);
+                ResourcePool.ReleaseResource(texture);
+                Assert.DoesNotContain(texture, level.ActiveResources);
+                Assert.Null(ResourcePool.FindResource<Texture>("level-texture"));
+
+                var block = new Block1138DisplayObject(new Vector2(0, 0), new Vector2(1, 1), Color.Red);
+                Assert.Single(level.ActiveResources);
+                block.Dispose();
+                Assert.Empty(level.ActiveResources);
+                ResourcePool.PopState();
+                Assert.NotSame(level, ResourcePool.CurrentPool);
+
+                // A resource of a lower pool that is released leaves that pool too.
+                ResourcePool.PushState("scene");
+                host.Commander.LibraryManager.UnloadLibrary("library.json");
+                Assert.Null(ResourcePool.FindResource<Texture>("atlas"));
+                ResourcePool.PopState();
+            }
+        }
     }
 }

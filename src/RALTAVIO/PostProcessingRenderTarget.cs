@@ -23,7 +23,8 @@ namespace RALTAVIO
 				ProjectionMatrix = Matrix4.Identity
 			};
 
-			fullscreenQuad = new ImageDisplayObject (renderTexture, -Vector2.One, Vector2.One * 2);
+			// The quad buffer keeps the base target's sprite shader, so the quad names its own.
+			fullscreenQuad = new ImageDisplayObject (renderTexture, -Vector2.One, Vector2.One * 2) { CustomShader = shader };
 		}
 
 		public override void BeginRender (bool clear = true)
