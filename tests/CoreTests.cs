@@ -42,6 +42,24 @@ namespace Millipede.Tests
             Assert.Equal(new[] { "g", "1", "g", "2", "f", "g", "3", "4" }, ran);
         }
 
+        static IEnumerator<IYield> YieldsNull()
+        {
+            yield return null;
+        }
+
+        [Fact]
+        public void CoroutinesAndYieldsRefuseWhatTheyCannotStep()
+        {
+            Assert.Throws<ArgumentNullException>(() => new Coroutine(null));
+            Assert.Throws<ArgumentException>(() => Coroutine.YieldForFrames(0));
+            Assert.Throws<ArgumentException>(() => Coroutine.YieldForSeconds(0.001));
+            Assert.Throws<InvalidOperationException>(() => new Coroutine(YieldsNull()).StepAndCheckCompletion());
+
+            var manager = new CoroutineManager();
+            manager.AddCoroutine(YieldsNull());
+            Assert.Throws<InvalidOperationException>(() => manager.Update());
+        }
+
         [Fact]
         public void EventsReachListenersAndListenerCountsAreAnnounced()
         {

@@ -133,8 +133,7 @@ namespace Millipede.Tests
         [Fact]
         public void HttpQueriesReturnTheBodyAndKeepTheServersCookie()
         {
-            var port = new Random().Next(20000, 40000);
-            var url = "http://127.0.0.1:" + port + "/";
+            var url = "http://127.0.0.1:" + FreePort() + "/";
             var listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();
@@ -175,11 +174,30 @@ namespace Millipede.Tests
             }
         }
 
+        static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void HttpQueryToAClosedPortGivesNoResponse()
+        {
+            var result = new HttpQueryFactory().Get("http://127.0.0.1:" + FreePort() + "/").Result;
+            Assert.Null(result.response);
+            Assert.Null(result.bytes);
+        }
+
         [Fact]
         public void AudioEnginePlaysThePacksSoundThroughTheMixer()
         {
             var engine = new Droid.AudioEngine(new TK421ResourceLoader());
             Assert.Contains("tone", engine.GetAllAudioNames());
+            Assert.Null(engine.Load("unknown", "sfx"));
+            Assert.Null(engine.Play("unknown"));
             engine.Load("tone", "sfx");
             Assert.Equal(0.1, engine.GetDuration("tone"), 3);
 

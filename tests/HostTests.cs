@@ -1,5 +1,4 @@
 using System.Linq;
-using Android.Views;
 using Millipede.Core;
 using Millipede.Droid;
 using RALTAVIO;
@@ -41,25 +40,6 @@ namespace Millipede.Tests
                 Assert.Equal(new[] { "atlas" }, loader.GetFileNamesInResourceFolder("png", "assets/example"));
                 Assert.Contains("\"movieclips\"", loader.LoadStringResource("assets/example/library.json"));
                 Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, loader.LoadBinaryResource("assets/example/atlas.png").Take(4));
-            }
-        }
-
-        [Fact]
-        public void TouchOnTheButtonRunsItsActionAndATouchElsewhereDoesNot()
-        {
-            using (var host = GameHost.Start())
-            {
-                var pressed = 0;
-                host.Node.AddButton(host.Load("button", 640, 320), () => pressed++);
-                host.Frame();
-
-                host.Touch(MotionEventActions.Down, 100, 100);
-                host.Touch(MotionEventActions.Up, 100, 100);
-                Assert.Equal(0, pressed);
-
-                host.Touch(MotionEventActions.Down, 700, 380);
-                host.Touch(MotionEventActions.Up, 700, 380);
-                Assert.Equal(1, pressed);
             }
         }
 

@@ -122,13 +122,17 @@ namespace Millipede.Tests
         }
 
         [Fact]
-        public void ButtonRunsOnceForAPressReleasedOverIt()
+        public void ButtonRunsOnceForATouchDownAndUpOverIt()
         {
             using (var host = GameHost.Start())
             {
                 var pressed = 0;
                 var button = host.Node.AddButton(host.Load("button", 640, 320), () => pressed++);
                 host.Frame();
+
+                host.Touch(MotionEventActions.Down, 100, 100);
+                host.Touch(MotionEventActions.Up, 100, 100);
+                Assert.Equal(0, pressed);
 
                 host.Touch(MotionEventActions.Down, 700, 380);
                 host.Touch(MotionEventActions.Up, 700, 380);
