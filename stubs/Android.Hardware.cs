@@ -154,7 +154,7 @@ namespace Android.Hardware
 
         public Android.Graphics.SurfaceTexture PreviewTexture { get; private set; }
 
-        public bool Previewing { get; private set; }
+        bool Previewing;
 
         public void SetPreviewTexture(Android.Graphics.SurfaceTexture surfaceTexture)
         {
