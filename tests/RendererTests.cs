@@ -212,13 +212,21 @@ namespace Millipede.Tests
                 host.Commander.UpdateAnimation();
                 Assert.Equal(3, walk.CurrentFrame);
 
-                walk.GotoAndPlay(2, 3, AnimatedDisplayObject.AnimationPlayOnce, clip => completed++);
+                walk.GotoAndStop(2);
+                Assert.Equal(new PointF(10, 0), walk.GetByInstanceName("body").Position);
+
+                // "first" runs to the frame before "last".
+                walk.GotoAndPlay("first", AnimatedDisplayObject.AnimationPlayOnce, clip => completed++);
+                Assert.Equal(1, walk.CurrentFrame);
                 host.Commander.UpdateAnimation();
                 host.Commander.UpdateAnimation();
-                host.Commander.UpdateAnimation();
-                Assert.Equal(3, walk.CurrentFrame);
+                Assert.Equal(2, walk.CurrentFrame);
                 Assert.Equal(1, completed);
                 Assert.False(walk.Playing);
+
+                walk.GotoAndPlay(3);
+                host.Commander.UpdateAnimation();
+                Assert.Equal(3, walk.CurrentFrame);
             }
         }
 
