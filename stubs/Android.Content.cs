@@ -333,10 +333,6 @@ namespace Android.Net
             return new Uri { Path = file.AbsolutePath };
         }
 
-        public override string ToString()
-        {
-            return "file://" + Path;
-        }
     }
 }
 

@@ -107,10 +107,7 @@ namespace Android.Views
 
         public View(Android.Content.Context context)
         {
-            Context = context;
         }
-
-        public Android.Content.Context Context { get; private set; }
 
         public int Width { get; private set; }
 

@@ -44,13 +44,10 @@ namespace Xamarin.Forms.Platform.Android
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
+        public ElementChangedEventArgs(TElement newElement)
         {
-            OldElement = oldElement;
             NewElement = newElement;
         }
-
-        public TElement OldElement { get; private set; }
 
         public TElement NewElement { get; private set; }
     }
@@ -61,13 +58,9 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
-        public TElement Element { get; private set; }
-
         public void SetElement(TElement element)
         {
-            var old = Element;
-            Element = element;
-            OnElementChanged(new ElementChangedEventArgs<TElement>(old, element));
+            OnElementChanged(new ElementChangedEventArgs<TElement>(element));
         }
 
         void IVisualElementRenderer.SetElement(VisualElement element)
