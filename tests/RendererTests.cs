@@ -25,15 +25,6 @@ namespace Millipede.Tests
             return host;
         }
 
-        static DisplayObject Show(GameHost host, string template, float x, float y)
-        {
-            var clip = host.Commander.LoadFromTemplate(template);
-            clip.X = x;
-            clip.Y = y;
-            host.Node.View.AddChild(clip);
-            return clip;
-        }
-
         static void AssertTemplates(LibraryManager library)
         {
             var sprite = library.LoadFromTemplate("red");
@@ -190,7 +181,8 @@ namespace Millipede.Tests
         {
             using (var host = Start())
             {
-                var walk = (AnimatedDisplayObject)Show(host, "walk", 0, 0);
+                var walk = (AnimatedDisplayObject)host.Commander.LoadFromTemplate("walk");
+                host.Node.View.AddChild(walk);
                 var seen = new System.Collections.Generic.List<int>();
                 var actions = 0;
                 var completed = 0;
