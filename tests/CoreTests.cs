@@ -275,6 +275,11 @@ namespace Millipede.Tests
                     throw new InvalidOperationException();
                 }));
                 Assert.Equal(2, db.Query("SELECT COUNT(*) FROM scores", null, q => q.IntValue()));
+
+                // Integers are stored as integers: exactly, and as text without a decimal point.
+                db.Execute("CREATE TABLE stamps (ticks INTEGER, label TEXT)");
+                db.Insert("stamps", new { ticks = 9007199254740993L, label = 5 });
+                Assert.Equal("9007199254740993 5", db.Query("SELECT ticks, label FROM stamps", null, q => { q.Step(); return q.GetLong(0) + " " + q.GetString(1); }));
             }
             File.Delete(path);
         }

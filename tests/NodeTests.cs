@@ -158,7 +158,8 @@ namespace Millipede.Tests
                 var gestures = GestureHandler.Create(host.Node, host.Node.AddTouchArea(host.Load("button", 640, 320)));
                 gestures.DragTolleranceMinDistance = 10;
                 var seen = new List<string>();
-                gestures.Tap += (g, p) => seen.Add("tap");
+                GestureHandler.GestureHandlerDelegate tap = (g, p) => seen.Add("tap");
+                gestures.Tap += tap;
                 gestures.Drag += (g, p) => seen.Add("drag");
                 gestures.End += (g, p) => seen.Add("end");
                 host.Frame();
@@ -167,7 +168,9 @@ namespace Millipede.Tests
                 host.Touch(MotionEventActions.Up, 702, 381);
                 Assert.Equal(new[] { "tap", "end" }, seen);
 
+                // A drag ends with End whether or not a Tap handler is set.
                 seen.Clear();
+                gestures.Tap -= tap;
                 host.Touch(MotionEventActions.Down, 660, 340);
                 host.Touch(MotionEventActions.Move, 700, 380);
                 host.Touch(MotionEventActions.Move, 740, 420);

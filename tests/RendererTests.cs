@@ -227,12 +227,21 @@ namespace Millipede.Tests
         {
             using (var host = Start())
             {
-                host.Node.View.AddChild(new Block1138DisplayObject(new Vector2(100, 100), new Vector2(50, 40), Color.Lime));
+                var block = new Block1138DisplayObject(new Vector2(100, 100), new Vector2(50, 40), Color.Lime);
+                host.Node.View.AddChild(block);
+                var other = new DisplayObject { X = 300 };
+                host.Node.View.AddChild(other);
                 host.Frame();
                 Assert.Equal(new byte[] { 0, 255, 0, 255 }, host.Pixel(125, 120));
                 Assert.Equal(new byte[] { 0, 255, 0, 255 }, host.Pixel(101, 139));
                 Assert.Equal(Black, host.Pixel(151, 120));
                 Assert.Equal(Black, host.Pixel(125, 141));
+
+                // Moved to another parent, it is drawn under that parent from the next frame.
+                other.AddChild(block);
+                host.Frame();
+                Assert.Equal(new byte[] { 0, 255, 0, 255 }, host.Pixel(425, 120));
+                Assert.Equal(Black, host.Pixel(125, 120));
             }
         }
 
@@ -396,6 +405,12 @@ namespace Millipede.Tests
                 Assert.Equal(new byte[] { 255, 0, 255, 255 }, host.Pixel(20, 20));
                 Assert.True(IsRed(host.Pixel(103, 20)));
                 Assert.Equal(Blue, host.Pixel(137, 20));
+
+                // One byte a texel, rows from the bottom up.
+                var luminance = textures.CreateTextureFromData(new byte[] { 255, 0, 0, 0, 0, 0, 0, 255 }, 4, 2, OpenTK.Graphics.ES20.PixelFormat.Luminance);
+                host.Node.View.AddChild(new ImageDisplayObject(luminance, new Vector2(200, 10), new Vector2(80, 40)));
+                host.Frame();
+                Assert.Equal(new byte[] { 0, 255, 255, 0 }, new[] { host.Pixel(201, 11), host.Pixel(278, 11), host.Pixel(201, 48), host.Pixel(278, 48) }.Select(rgba => rgba[0]));
 
                 var missing = textures.LoadFromResource("missing", "assets/test", false);
                 Assert.Same(missing, textures.LoadFromResource("also-missing", "assets/test", false));

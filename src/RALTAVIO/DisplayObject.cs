@@ -82,6 +82,7 @@ namespace RALTAVIO
 				obj.Parent.RemoveChild (obj);
 			} 
 			obj.Parent = this;
+			obj.gpuDataIsOutOfDate = true;
 			Children.Add (obj);
 		}
 
@@ -95,6 +96,7 @@ namespace RALTAVIO
 				obj.Parent.RemoveChild (obj);
 			} 
 			obj.Parent = this;
+			obj.gpuDataIsOutOfDate = true;
 			Children.Add (obj);
 		}
 
@@ -135,6 +137,7 @@ namespace RALTAVIO
 				obj.Parent.RemoveChild (obj);
 			}
 			obj.Parent = this;
+			obj.gpuDataIsOutOfDate = true;
 			Children.Insert (index, obj);
 		}
 

@@ -75,7 +75,7 @@ namespace RALTAVIO
 			// Size is logged as the byte count supplied, not derived from width and height.
 			bufferSize = data.Length;
 
-			GL.TexImage2D (TextureTarget.Texture2D, 0, (PixelInternalFormat)PixelFormat.Rgba, width, height, 0,
+			GL.TexImage2D (TextureTarget.Texture2D, 0, (PixelInternalFormat)pixelFormat, width, height, 0,
 				pixelFormat, pixelType, data);
 
 			Texture texture = new Texture (internalRef) {

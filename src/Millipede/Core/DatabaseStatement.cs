@@ -37,8 +37,8 @@ namespace Millipede.Core
 				if (binding.Value == null) {
 					BindNull (binding.Key);
 				} else if (binding.Value is int || binding.Value is long) {
-					// Integers are converted to Int64 and then bound as a double.
-					Bind<double> (binding.Key, System.Convert.ToInt64 (binding.Value));
+					// Integers are converted to Int64 and bound as such.
+					Bind<long> (binding.Key, System.Convert.ToInt64 (binding.Value));
 				} else if (binding.Value is byte[]) {
 					Bind<byte[]> (binding.Key, (byte[]) binding.Value);
 				} else if (binding.Value is double || binding.Value is float) {

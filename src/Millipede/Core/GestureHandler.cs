@@ -153,10 +153,7 @@ namespace Millipede.Core
         {
             if (!enabled) return;
 
-            // without a tap handler there is nothing to dispatch
-            if (Tap == null) return;
-
-            // ...so check if we are in the tollerance for our start to finish duration
+            // check if we are in the tollerance for our start to finish duration
             double tapDuration = touchArea.TouchTime - touchArea.TouchStartTime;
 
             // and our start to finish distance
@@ -164,7 +161,7 @@ namespace Millipede.Core
                 touchArea.TouchPosition.GetValueOrDefault());
 
             // in both cases, if we are within our tollerance, then dispatch the tap!
-            if (tapDuration < TapTolleranceMaxDuration && tapDist < TapTolleranceMaxDistance)
+            if (Tap != null && tapDuration < TapTolleranceMaxDuration && tapDist < TapTolleranceMaxDistance)
             {
                 // Reports the touch-down position, not the release position.
                 Tap(this, touchDownPosition);
