@@ -56,16 +56,32 @@ namespace Android.Views
     }
 
     /// <summary>
-    /// A touch of one pointer, id 0.
+    /// A touch of one or more pointers, each with its id and place.
     /// </summary>
     public class MotionEvent : Java.Lang.Object
     {
-        MotionEventActions action;
-        float x, y;
+        public class PointerCoords
+        {
+            public float X { get; set; }
 
+            public float Y { get; set; }
+        }
+
+        MotionEventActions action;
+        int[] pointerIds;
+        PointerCoords[] pointerCoords;
+
+        /// <summary>
+        /// One pointer, id 0.
+        /// </summary>
         public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
         {
-            return new MotionEvent { action = action, x = x, y = y, EventTime = eventTime };
+            return Obtain(downTime, eventTime, action, 1, new[] { 0 }, new[] { new PointerCoords { X = x, Y = y } }, metaState, 1, 1, 0, 0, 0, 0);
+        }
+
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, int pointerCount, int[] pointerIds, PointerCoords[] pointerCoords, int metaState, float xPrecision, float yPrecision, int deviceId, int edgeFlags, int source, int flags)
+        {
+            return new MotionEvent { action = action, PointerCount = pointerCount, pointerIds = pointerIds, pointerCoords = pointerCoords, EventTime = eventTime };
         }
 
         public MotionEventActions ActionMasked
@@ -78,26 +94,23 @@ namespace Android.Views
             get { return (int)(action & MotionEventActions.PointerIndexMask) >> 8; }
         }
 
-        public int PointerCount
-        {
-            get { return 1; }
-        }
+        public int PointerCount { get; private set; }
 
         public long EventTime { get; private set; }
 
         public float GetX(int pointerIndex)
         {
-            return x;
+            return pointerCoords[pointerIndex].X;
         }
 
         public float GetY(int pointerIndex)
         {
-            return y;
+            return pointerCoords[pointerIndex].Y;
         }
 
         public int GetPointerId(int pointerIndex)
         {
-            return pointerIndex;
+            return pointerIds[pointerIndex];
         }
     }
 

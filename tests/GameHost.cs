@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Android.Views;
 using Millipede.Core;
 using Millipede.Droid;
@@ -77,11 +78,14 @@ namespace Millipede.Tests
         }
 
         /// <summary>
-        /// A touch at a point of the view, in pixels from its top-left corner, then a frame.
+        /// A touch of the fingers with ids 0, 1, ... at x, y pairs of the view, in pixels from its
+        /// top-left corner, then a frame.
         /// </summary>
-        public void Touch(MotionEventActions action, float x, float y)
+        public void Touch(MotionEventActions action, params float[] xy)
         {
-            Surface.OnTouchEvent(MotionEvent.Obtain(0, time += 16, action, x, y, 0));
+            var ids = Enumerable.Range(0, xy.Length / 2).ToArray();
+            var coords = ids.Select(i => new MotionEvent.PointerCoords { X = xy[2 * i], Y = xy[2 * i + 1] }).ToArray();
+            Surface.OnTouchEvent(MotionEvent.Obtain(0, time += 16, action, ids.Length, ids, coords, 0, 1, 1, 0, 0, 0, 0));
             Frame();
         }
 

@@ -24,6 +24,12 @@ namespace Millipede.Tests
                 Assert.Equal(new byte[] { 255, 0, 0, 255 }, host.Pixel(280, 333));
                 Assert.Equal(new byte[] { 0, 0, 0, 255 }, host.Pixel(262, 333));
                 Assert.Equal(new byte[] { 0, 0, 0, 255 }, host.Pixel(280, 350));
+
+                // Android creates the surface again when it recreates the context.
+                host.Surface.SurfaceCreated();
+                host.Load("red", 256, 384);
+                host.Frame();
+                Assert.Equal(new byte[] { 255, 0, 0, 255 }, host.Pixel(280, 333));
             }
         }
 

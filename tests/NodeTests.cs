@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using Android.Views;
 using Millipede.Core;
@@ -143,10 +144,26 @@ namespace Millipede.Tests
                 host.Touch(MotionEventActions.Up, 950, 700);
                 Assert.Equal(1, pressed);
 
+                // The button keeps the first finger (id 0) when a second comes down on it; in one
+                // move of both, each area follows its own finger.
+                var other = host.Node.AddTouchArea(host.Load("button", 200, 320));
+                const MotionEventActions second = (MotionEventActions)0x100;
+                host.Touch(MotionEventActions.Down, 700, 380);
+                host.Touch(MotionEventActions.PointerDown | second, 700, 380, 710, 390);
+                host.Touch(MotionEventActions.PointerUp | second, 700, 380, 710, 390);
+                Assert.Equal(1, pressed);
+                host.Touch(MotionEventActions.PointerDown | second, 700, 380, 260, 380);
+                host.Touch(MotionEventActions.Move, 720, 390, 240, 370);
+                Assert.Equal(new PointF(20, 10), button.TouchDownArea.DragDistance);
+                Assert.Equal(new PointF(-20, -10), other.DragDistance);
+                host.Touch(MotionEventActions.PointerUp | second, 720, 390, 240, 370);
+                host.Touch(MotionEventActions.Up, 720, 390);
+                Assert.Equal(2, pressed);
+
                 button.Enabled = false;
                 host.Touch(MotionEventActions.Down, 700, 380);
                 host.Touch(MotionEventActions.Up, 700, 380);
-                Assert.Equal(1, pressed);
+                Assert.Equal(2, pressed);
             }
         }
 

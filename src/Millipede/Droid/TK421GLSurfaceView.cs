@@ -22,6 +22,7 @@ namespace Millipede.Droid
 			this.DebugFlags = DebugFlags.CheckGlError | DebugFlags.LogGlCalls;
 			this.PreserveEGLContextOnPause = true;
 			this.SetRenderer(this);
+			TinyIoC.TinyIoCContainer.Current.Register<IRenderingThreadActionQueue>(this);
 			this.RenderMode = Android.Opengl.Rendermode.Continuously;
 		}
 
@@ -104,7 +105,8 @@ namespace Millipede.Droid
 				x = p.X,
 				y = p.Y,
 				point = p,
-				id = touches.GetPointerId(index),
+				// Android's first pointer has id 0, which TouchArea reads as no touch.
+				id = touches.GetPointerId(index) + 1,
 				phase = phase,
 				time = touches.EventTime / 1000.0
 			};
@@ -182,7 +184,6 @@ namespace Millipede.Droid
 			commander = new RALTAVIO.TK421Commander(this);
 
 			TinyIoC.TinyIoCContainer.Current.Register<RALTAVIO.TK421Commander>(commander);
-			TinyIoC.TinyIoCContainer.Current.Register<IRenderingThreadActionQueue>(this);
 
 			if (OnCommanderCreated != null) {
 				OnCommanderCreated ();
