@@ -99,9 +99,25 @@ namespace Millipede.Tests
                 OrientationEventListener.ReportOrientation(180);
                 Assert.True(WaitFor(() => changed != null));
                 Assert.Equal(InterfaceOrient.Orientations.UpsideDown | InterfaceOrient.Orientations.Landscape, changed.Value.orientation);
+
+                // A phone (portrait at rotation 0) and a tablet (landscape at rotation 0), upright and turned.
+                const InterfaceOrient.Orientations up = InterfaceOrient.Orientations.UpsideUp, down = InterfaceOrient.Orientations.UpsideDown;
+                const InterfaceOrient.Orientations portrait = InterfaceOrient.Orientations.Portrait, landscape = InterfaceOrient.Orientations.Landscape;
+                foreach (var (width, height, rotation, expected) in new[] {
+                    (1080, 1920, SurfaceOrientation.Rotation0, up | portrait), (1920, 1080, SurfaceOrientation.Rotation90, up | landscape),
+                    (1920, 1080, SurfaceOrientation.Rotation270, down | landscape), (1280, 800, SurfaceOrientation.Rotation0, up | landscape),
+                    (800, 1280, SurfaceOrientation.Rotation90, up | portrait) })
+                {
+                    Display.Width = width;
+                    Display.Height = height;
+                    Display.Rotation = rotation;
+                    Assert.Equal(expected, orientation.InterfaceOrientation);
+                }
             }
             finally
             {
+                Display.Width = 1920;
+                Display.Height = 1080;
                 Display.Rotation = SurfaceOrientation.Rotation0;
                 handler.Dispose();
                 EventDispatch.SharedInstance().DispatchDeferred();
@@ -211,6 +227,11 @@ namespace Millipede.Tests
             // The tone's peak is 12000; the mixer writes it scaled by 0.99.
             Assert.True(WaitFor(() => AudioTrack.Created.Skip(tracksBefore - 1).Any(t => t.Written.Any(s => s > 11000))));
             Assert.DoesNotContain(AudioTrack.Created.SelectMany(t => t.Written), s => s > 12000);
+
+            // Sounds loaded on demand have no group, so one does not stop another.
+            var tick = (AudioVoice)engine.Play("tick");
+            var tock = (AudioVoice)engine.Play("tock");
+            Assert.True(tick.Playing && tock.Playing);
             engine.PauseOutput();
         }
 

@@ -205,7 +205,7 @@ namespace Millipede.Droid
             if (!sounds.ContainsKey(name))
             {
                 // Sounds loaded on demand get no group, Replace mode and one voice.
-                Load(name, string.Empty, false, AudioPlayMode.Replace, 1);
+                Load(name, null, false, AudioPlayMode.Replace, 1);
             }
 
             if (!sounds.ContainsKey(name))

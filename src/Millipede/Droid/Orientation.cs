@@ -133,11 +133,11 @@ namespace Millipede.Droid
 
                     if (naturalOrientation == Android.Content.Res.Orientation.Portrait || naturalOrientation == Android.Content.Res.Orientation.Square)
                     {
-                        interfaceOrientation = InterfaceOrient.Orientations.UpsideUp | InterfaceOrient.Orientations.Portrait;
+                        interfaceOrientation = InterfaceOrient.Orientations.UpsideUp | InterfaceOrient.Orientations.Landscape;
                     }
                     else if (naturalOrientation == Android.Content.Res.Orientation.Landscape)
                     {
-                        interfaceOrientation = InterfaceOrient.Orientations.UpsideUp | InterfaceOrient.Orientations.Landscape;
+                        interfaceOrientation = InterfaceOrient.Orientations.UpsideUp | InterfaceOrient.Orientations.Portrait;
                     }
                     break;
                 // 6am to 12pm... actually = Upside Down natural portrait
@@ -158,11 +158,11 @@ namespace Millipede.Droid
 
                     if (naturalOrientation == Android.Content.Res.Orientation.Portrait || naturalOrientation == Android.Content.Res.Orientation.Square)
                     {
-                        interfaceOrientation = InterfaceOrient.Orientations.UpsideDown | InterfaceOrient.Orientations.Portrait;
+                        interfaceOrientation = InterfaceOrient.Orientations.UpsideDown | InterfaceOrient.Orientations.Landscape;
                     }
                     else if (naturalOrientation == Android.Content.Res.Orientation.Landscape)
                     {
-                        interfaceOrientation = InterfaceOrient.Orientations.UpsideDown | InterfaceOrient.Orientations.Landscape;
+                        interfaceOrientation = InterfaceOrient.Orientations.UpsideDown | InterfaceOrient.Orientations.Portrait;
                     }
                     break;
             }
@@ -174,8 +174,8 @@ namespace Millipede.Droid
         }
 
         /// <summary>
-        /// Reads the current display size and calls it landscape only when it is wider than tall at
-        /// rotation 0 or 180; at 90 or 270 it always answers portrait.
+        /// Reads the current display size and calls it landscape when it is wider than tall at
+        /// rotation 0 or 180, or taller than wide at 90 or 270.
         /// </summary>
         private Android.Content.Res.Orientation GetNaturalOrientation()
         {
@@ -194,10 +194,10 @@ namespace Millipede.Droid
             }
             else
             {
-                if (width > height && ((windowManager.DefaultDisplay.Rotation != SurfaceOrientation.Rotation90) && (windowManager.DefaultDisplay.Rotation != SurfaceOrientation.Rotation270)))
+                if ((width > height) == ((windowManager.DefaultDisplay.Rotation != SurfaceOrientation.Rotation90) && (windowManager.DefaultDisplay.Rotation != SurfaceOrientation.Rotation270)))
                 {
-                    // if device width is greater than height, the natural orientation is
-                    // landscape.
+                    // if device width is greater than height, turned back to rotation 0, the
+                    // natural orientation is landscape.
                     return Android.Content.Res.Orientation.Landscape;
                 }
                 else
