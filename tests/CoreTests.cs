@@ -73,6 +73,7 @@ namespace Millipede.Tests
                 handler.Listen<ListenerEventData>(ListenerEventData.ListenersChanged, d => { if (d.eventName == "SCORE") counts.Add(d.listenerCount); });
                 handler.Listen<int>("SCORE", scores.Add);
 
+                Assert.True(shared.HasListener());
                 handler.Dispatch("SCORE", 5);
                 shared.Defer("SCORE", 6);
                 Assert.Equal(new[] { 5 }, scores);
@@ -181,6 +182,10 @@ namespace Millipede.Tests
             foreach (var x in new[] { 0, 10, 20 })
                 straight.Disable(new PointF(x, 10));
             Assert.Null(straight.FindPath(0, 0, 0, 20));
+
+            // A far node later in the list leaves (64,6) linked to its nearer left neighbour.
+            var far = new Pathfinding(new[] { new PointF(0, 0), new PointF(-10, 12), new PointF(64, 6) }.Select(p => new DisplayObject { Position = p }).ToList(), 80, 80, 10, false);
+            Assert.Equal(new[] { new PointF(64, 6), new PointF(0, 0) }, far.FindPath(64, 6, 0, 0));
         }
 
         [Fact]
@@ -266,7 +271,7 @@ namespace Millipede.Tests
                 Assert.Equal(new[] { "bob'; DROP TABLE scores; --=30", "cy=25", "ann=15" }, names);
                 Assert.Equal(25, db.SelectQuery("scores", q => { q.Step(); return q.GetInt(0); }, "score", new { name = "cy" }));
 
-                db.Delete("scores", new { name = "ann" });
+                db.Delete("scores", new { name = "ann" }, 1);
                 Assert.Equal(2, db.Query("SELECT COUNT(*) FROM scores WHERE score > @min", new { min = 0 }, q => q.IntValue()));
 
                 Assert.Throws<InvalidOperationException>(() => db.Transaction(() =>

@@ -78,7 +78,28 @@ namespace Millipede.Tests
 
                 node.CancelAllTweens();
                 Assert.Equal(new[] { 25f }, Run(node, target, 1));
+
+                // A tween with no easing table ends on its first update without moving anything.
+                node.Tween(target, new { X = 0f });
+                Assert.Equal(new[] { 25f, 25f }, Run(node, target, 2));
+
+                // An int property takes the eased value; completing its tweens lets a completion
+                // callback tween it again.
+                var manager = new TweenManager();
+                var score = new Score();
+                manager.Tween(score, new { Value = 10 }, EasingFuncs.Linear(4), onCompletion: () => manager.Tween(score, new { Value = 0 }, EasingFuncs.Linear(2)));
+                manager.Update();
+                manager.Update();
+                Assert.Equal(3, score.Value);
+                manager.CompleteTweensOf(score);
+                Assert.Equal(10, score.Value);
+                Assert.True(manager.HasTween(score));
             }
+        }
+
+        class Score
+        {
+            public int Value { get; set; }
         }
 
         [Fact]

@@ -269,6 +269,10 @@ namespace Millipede.Tests
                 Assert.Equal(3, legs.CurrentFrame);
                 Assert.Equal("blue", legs.GetByInstanceName("body").Template);
                 Assert.Equal(1, ((AnimatedDisplayObject)character.GetByInstanceName("hat")).CurrentFrame);
+
+                // Without a frame label the nested clips keep their own frames.
+                var plain = CharacterDisplayObject.FromAnimatedDisplayObject((AnimatedDisplayObject)host.Commander.LoadFromTemplate("hero"));
+                Assert.Equal(1, ((AnimatedDisplayObject)plain.GetByInstanceName("legs")).CurrentFrame);
             }
         }
 

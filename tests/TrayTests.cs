@@ -40,14 +40,28 @@ namespace Millipede.Tests
                 items[2].DragStarted += item => events.Add("started");
                 items[2].DragMoved += item => events.Add("moved");
                 items[2].DragEnded += (item, enabled) => events.Add("ended");
+                items[2].DragOffset = new PointF(0, -30);
                 host.Touch(MotionEventActions.Down, 76, 666);
                 host.Touch(MotionEventActions.Move, 76, 600);
+                var start = items[2].ItemStartPosition;
                 host.Touch(MotionEventActions.Move, 76, 500);
                 host.Touch(MotionEventActions.Up, 76, 500);
 
                 Assert.Equal(new[] { "started", "moved", "moved", "ended" }, events);
                 Assert.Equal(TrayItem.TrayItemState.Dragging, items[2].State);
                 Assert.Equal(-180f, tray.ScrollContentParentMasked.X);
+                // The clip starts at its place lifted by the offset, and then follows the finger.
+                Assert.Equal(new PointF(60, 620), start);
+                Assert.Equal(new PointF(60, 454), items[2].ItemClip.Position);
+
+                // Without a drag layer the clip is dragged inside the item's own view.
+                var loose = new TrayItem(host.Load("red", 0, 0), null);
+                host.Node.View.AddChild(loose.View);
+                loose.SetDefaultPosition(new PointF(800, 300));
+                loose.ChangeState(TrayItem.TrayItemState.InTray);
+                host.Touch(MotionEventActions.Down, 810, 310);
+                host.Touch(MotionEventActions.Move, 810, 250);
+                Assert.Equal(new PointF(0, -60), loose.ItemClip.Position);
             }
         }
     }

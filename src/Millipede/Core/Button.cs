@@ -143,7 +143,7 @@ namespace Millipede.Core
 			touchAreaInner.OnTouchUp     += HandleRelease;
 			
 			// Create an expanded touch area for animated cancelling
-			RectangleF r = UseRect ? TouchRect : DisplayObject.GetBounds( null );
+			RectangleF r = UseRect ? TouchRect : MilliMath.ExpandFromCenter( DisplayObject.GetBounds( null ), boundsPadding );
 			if( TouchPolygon != null ) {
 				r = TouchPolygon.Bounds;
 			}
@@ -270,7 +270,9 @@ namespace Millipede.Core
 							IsReleasing = false;
 						});
 					} else {
-						doThis();
+						if( doThis != null ) {
+							doThis();
+						}
 						IsReleasing = false;
 					}
 				}

@@ -30,8 +30,8 @@ namespace Millipede.Core
 
             PointF[] result = new PointF[numPoints];
 
-            //beginning control point
-            result[0] = nodes[0];
+            //beginning control point: a loop comes in from its last node
+            result[0] = loop ? nodes[nodes.Length - 1] : nodes[0];
 
             //copy the provided points
             var i = 1;
@@ -47,9 +47,10 @@ namespace Millipede.Core
             }
             else
             {
-                // Looping: the last two points return to the start, closing the curve.
+                // Looping: the curve returns to the start and heads on to the second node,
+                // closing the curve smoothly.
                 result[numPoints - 2] = nodes[0];
-                result[numPoints - 1] = nodes[0];
+                result[numPoints - 1] = nodes[1];
             }
 
             points = result;

@@ -39,7 +39,7 @@ namespace Millipede.Core
 				if (child is AnimatedDisplayObject)
 				{
 					var subAnimatedDisplayObject = child as AnimatedDisplayObject;
-					if (subAnimatedDisplayObject.TemplateClip.Labels.ContainsKey(label))
+					if (label != null && subAnimatedDisplayObject.TemplateClip.Labels.ContainsKey(label))
 					{
 						subAnimatedDisplayObject.GotoAndStop(label);
 					}

@@ -104,8 +104,8 @@ namespace Millipede.Core
 					// the whole transaction.
 					transactionCode ();
 				} else {
-					isInTransactionState = true;
 					this.Execute ("BEGIN TRANSACTION");
+					isInTransactionState = true;
 					try {
 						transactionCode ();
 						this.Execute ("COMMIT TRANSACTION");

@@ -97,8 +97,13 @@ namespace Millipede.Core
 			clauses.Add ("SET ");
 			clauses.Add (string.Join(", ", svs.ToArray()));
 
+			// Standard SQLite has no LIMIT on UPDATE or DELETE, so a limit picks the rows by rowid.
+			if(limit > 0)
+				clauses.Add ("WHERE rowid IN (SELECT rowid FROM `" + table + "`");
 			Where (whereFields);
 			Limit (limit);
+			if(limit > 0)
+				clauses.Add (")");
 
 			return this;
 		}
@@ -140,8 +145,12 @@ namespace Millipede.Core
 		public DatabaseQueryBuilder Delete( string table , object whereFields , int limit=0 )
 		{
 			clauses.Add ("DELETE FROM `" + table + "`");
+			if(limit > 0)
+				clauses.Add ("WHERE rowid IN (SELECT rowid FROM `" + table + "`");
 			Where(whereFields);
 			Limit(limit);
+			if(limit > 0)
+				clauses.Add (")");
 
 			return this;
 		}
@@ -202,8 +211,12 @@ namespace Millipede.Core
 		{
 			if( bindings.ContainsKey( name ))
 			{
-				suffix++;
-				string newName = name + "_" + suffix;
+				string newName;
+				do
+				{
+					suffix++;
+					newName = name + "_" + suffix;
+				} while( bindings.ContainsKey( newName ));
 
 				bindings.Add(newName,value);
 				return newName;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using OpenTK.Audio;
 
 namespace Millipede.Core
@@ -82,7 +83,10 @@ namespace Millipede.Core
 
 		public bool HasListener(string eventName = null)
 		{
-			// A null name makes ContainsKey throw ArgumentNullException.
+			// A null name asks whether any event has a listener.
+			if (eventName == null) {
+				return events.Values.Any(l => l.Count > 0);
+			}
 			if (events.ContainsKey(eventName) && events[eventName].Count > 0) {
 				return true;
 			}

@@ -132,9 +132,8 @@ namespace Millipede.Core
 								if (len < linkedNodeLengths [n] [(int)Adjacencies.L]) {
 									linkedNodeIndices [n] [(int)Adjacencies.L] = m;
 									linkedNodeLengths [n] [(int)Adjacencies.L] = len;
-									// This overwrites m's slot without comparing m's current
-									// length, so m can lose a shorter neighbour and end up linked
-									// only one way.
+								}
+								if (len < linkedNodeLengths [m] [(int)Adjacencies.R]) {
 									linkedNodeIndices [m] [(int)Adjacencies.R] = n;
 									linkedNodeLengths [m] [(int)Adjacencies.R] = len;
 								}
@@ -142,6 +141,8 @@ namespace Millipede.Core
 								if (len < linkedNodeLengths [n] [(int)Adjacencies.R]) {
 									linkedNodeIndices [n] [(int)Adjacencies.R] = m;
 									linkedNodeLengths [n] [(int)Adjacencies.R] = len;
+								}
+								if (len < linkedNodeLengths [m] [(int)Adjacencies.L]) {
 									linkedNodeIndices [m] [(int)Adjacencies.L] = n;
 									linkedNodeLengths [m] [(int)Adjacencies.L] = len;
 								}
@@ -151,6 +152,8 @@ namespace Millipede.Core
 								if (len < linkedNodeLengths [n] [(int)Adjacencies.T]) {
 									linkedNodeIndices [n] [(int)Adjacencies.T] = m;
 									linkedNodeLengths [n] [(int)Adjacencies.T] = len;
+								}
+								if (len < linkedNodeLengths [m] [(int)Adjacencies.B]) {
 									linkedNodeIndices [m] [(int)Adjacencies.B] = n;
 									linkedNodeLengths [m] [(int)Adjacencies.B] = len;
 								}
@@ -158,6 +161,8 @@ namespace Millipede.Core
 								if (len < linkedNodeLengths [n] [(int)Adjacencies.B]) {
 									linkedNodeIndices [n] [(int)Adjacencies.B] = m;
 									linkedNodeLengths [n] [(int)Adjacencies.B] = len;
+								}
+								if (len < linkedNodeLengths [m] [(int)Adjacencies.T]) {
 									linkedNodeIndices [m] [(int)Adjacencies.T] = n;
 									linkedNodeLengths [m] [(int)Adjacencies.T] = len;
 								}
@@ -167,6 +172,8 @@ namespace Millipede.Core
 								if (len < linkedNodeLengths [n] [(int)Adjacencies.TL]) {
 									linkedNodeIndices [n] [(int)Adjacencies.TL] = m;
 									linkedNodeLengths [n] [(int)Adjacencies.TL] = len;
+								}
+								if (len < linkedNodeLengths [m] [(int)Adjacencies.BR]) {
 									linkedNodeIndices [m] [(int)Adjacencies.BR] = n;
 									linkedNodeLengths [m] [(int)Adjacencies.BR] = len;
 								}
@@ -174,6 +181,8 @@ namespace Millipede.Core
 								if (len < linkedNodeLengths [n] [(int)Adjacencies.TR]) {
 									linkedNodeIndices [n] [(int)Adjacencies.TR] = m;
 									linkedNodeLengths [n] [(int)Adjacencies.TR] = len;
+								}
+								if (len < linkedNodeLengths [m] [(int)Adjacencies.BL]) {
 									linkedNodeIndices [m] [(int)Adjacencies.BL] = n;
 									linkedNodeLengths [m] [(int)Adjacencies.BL] = len;
 								}
@@ -181,6 +190,8 @@ namespace Millipede.Core
 								if (len < linkedNodeLengths [n] [(int)Adjacencies.BL]) {
 									linkedNodeIndices [n] [(int)Adjacencies.BL] = m;
 									linkedNodeLengths [n] [(int)Adjacencies.BL] = len;
+								}
+								if (len < linkedNodeLengths [m] [(int)Adjacencies.TR]) {
 									linkedNodeIndices [m] [(int)Adjacencies.TR] = n;
 									linkedNodeLengths [m] [(int)Adjacencies.TR] = len;
 								}
@@ -188,6 +199,8 @@ namespace Millipede.Core
 								if (len < linkedNodeLengths [n] [(int)Adjacencies.BR]) {
 									linkedNodeIndices [n] [(int)Adjacencies.BR] = m;
 									linkedNodeLengths [n] [(int)Adjacencies.BR] = len;
+								}
+								if (len < linkedNodeLengths [m] [(int)Adjacencies.TL]) {
 									linkedNodeIndices [m] [(int)Adjacencies.TL] = n;
 									linkedNodeLengths [m] [(int)Adjacencies.TL] = len;
 								}

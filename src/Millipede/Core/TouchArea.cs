@@ -221,8 +221,8 @@ public void CancelTouch()
 				// there blocks this area.
 				touchPriority = HigherPrecedenceAreas.Any(
 					( area ) => {
-						var localPoint = area.pointConversion( touchData.point );
-						return area.Enabled && area.areaTest( localPoint );
+						// A disposed area has no conversion left and blocks nothing.
+						return area.Enabled && area.pointConversion != null && area.areaTest( area.pointConversion( touchData.point ) );
 					}
 				);
 			}

@@ -239,7 +239,7 @@ namespace Millipede.Core
 
 						var globalTouchPos = View.LocalToGlobal( touchArea.TouchStartPosition.Value );
 
-						dragStartPosition = DragParent.GlobalToLocal( globalTouchPos );
+						dragStartPosition = ( DragParent ?? View ).GlobalToLocal( globalTouchPos );
 
 						ChangeState ( TrayItemState.Dragging );
 					}
@@ -250,13 +250,11 @@ namespace Millipede.Core
 				if( State == TrayItemState.Dragging ){
 
 					var globalTouchPos = View.LocalToGlobal( touchArea.TouchPosition.Value );
-					var localTouchPos = DragParent.GlobalToLocal( globalTouchPos );
+					var localTouchPos = ( DragParent ?? View ).GlobalToLocal( globalTouchPos );
 
-					// Clip position is its start plus the finger's movement since the drag began,
-					// in drag-layer space, plus DragOffset.
-					ItemClip.Position = MilliMath.Add (
-						MilliMath.Add( ItemStartPosition, new PointF( localTouchPos.X - dragStartPosition.X, localTouchPos.Y - dragStartPosition.Y )),
-						DragOffset);
+					// Clip position is its start, which holds DragOffset, plus the finger's movement
+					// since the drag began, in drag-layer space.
+					ItemClip.Position = MilliMath.Add( ItemStartPosition, new PointF( localTouchPos.X - dragStartPosition.X, localTouchPos.Y - dragStartPosition.Y ));
 
 					if( DragMoved != null ){
 						DragMoved( this );

@@ -50,8 +50,8 @@ namespace Millipede.Core
 			}
 
 			// Time indexes the easing table directly, so it must stay in 0..Duration-1 and
-			// Duration must not exceed Easing.Length.
-			if (Easing.Length > 0) {
+			// Duration must not exceed Easing.Length. A tween without a table moves nothing.
+			if (Easing != null && Easing.Length > 0) {
 				float t = Easing [Time];
 				Properties.ForEach (p => p.Update (target, t));
 			}
@@ -79,7 +79,7 @@ namespace Millipede.Core
 
 		public void Complete (object target = null)
 		{
-			if (target != null) {
+			if (target != null && Easing != null && Easing.Length > 0) {
 				Properties.ForEach (p => p.Update(target, Easing.Last()));
 			}
 

@@ -102,10 +102,12 @@ namespace Millipede.Core
     {
       if (currentTweens.ContainsKey(target))
       {
-        foreach (Tween t in currentTweens[target])
-          t.Complete(target);
-
+        var tweens = currentTweens[target];
+        // Removed before completing, so completion callbacks can tween the same target again.
         currentTweens.Remove(target);
+
+        foreach (Tween t in tweens)
+          t.Complete(target);
       }
     }
     

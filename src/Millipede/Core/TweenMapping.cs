@@ -31,7 +31,7 @@ namespace Millipede.Core
 		public void Update (object target, float t)
 		{
 			float value = start + delta * t;
-			destinationProperty.SetValue (target, value);
+			destinationProperty.SetValue (target, Convert.ChangeType (value, destinationProperty.PropertyType));
 		}
 	}
 }
