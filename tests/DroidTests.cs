@@ -71,8 +71,16 @@ namespace Millipede.Tests
                 var sensors = (SensorManager)Application.Context.GetSystemService(Context.SensorService);
                 sensors.DeliverReading(SensorType.Accelerometer, 9.81f, 4.905f, 0);
                 Assert.True(WaitFor(() => reading != null));
-                Assert.Equal(-1f, reading.Value.total.X, 3);
-                Assert.Equal(0.5f, reading.Value.total.Y, 3);
+                // Turned a quarter, the display's x runs along the device's y.
+                Assert.Equal(-0.5f, reading.Value.total.X, 3);
+                Assert.Equal(1f, reading.Value.total.Y, 3);
+
+                // Disposed while its listener is still there, it no longer reads the sensor.
+                accelerometer.Dispose();
+                reading = null;
+                sensors.DeliverReading(SensorType.Accelerometer, 9.81f, 4.905f, 0);
+                EventDispatch.SharedInstance().DispatchDeferred();
+                Assert.Null(reading);
             }
             finally
             {
@@ -233,6 +241,18 @@ namespace Millipede.Tests
             var tock = (AudioVoice)engine.Play("tock");
             Assert.True(tick.Playing && tock.Playing);
             engine.PauseOutput();
+
+            // Paused and resumed at once, the mixer plays one stream at its sample rate's pace.
+            var output = new DynamicOutput(Droid.AudioEngine.SampleRate);
+            Thread.Sleep(200);
+            output.Pause();
+            output.Resume();
+            Thread.Sleep(200);
+            var track = AudioTrack.Created.Last();
+            var written = track.Written.Length;
+            Thread.Sleep(500);
+            Assert.InRange(track.Written.Length - written, 1, Droid.AudioEngine.SampleRate / 2 + 2 * 4096);
+            output.Pause();
         }
 
         [Fact]
@@ -250,6 +270,9 @@ namespace Millipede.Tests
             var pcm = new byte[44100 * 3 / 4 * 2];
             for (var i = 44100 / 4; i < pcm.Length / 2; i++)
                 BitConverter.GetBytes((short)(16000 * Math.Sin(i * 0.06))).CopyTo(pcm, i * 2);
+            EventDispatch.SharedInstance().DispatchDeferred();
+            // Ignoring turned off leaves detection on.
+            microphone.SetIgnoreEnabled(false);
             AudioRecord.Hear(pcm);
             try
             {

@@ -14,7 +14,8 @@ namespace Millipede.Tests
         [Fact]
         public void FrameDrawsTheSpriteWhereScreenFitPutsIt()
         {
-            using (var host = GameHost.Start(960, 640))
+            var host = GameHost.Start(960, 640);
+            using (host)
             {
                 host.Load("red", 256, 384);
                 host.Frame();
@@ -31,6 +32,9 @@ namespace Millipede.Tests
                 host.Frame();
                 Assert.Equal(new byte[] { 255, 0, 0, 255 }, host.Pixel(280, 333));
             }
+            // The game may still pause and resume the view after its renderer is gone.
+            host.View.OnPause?.Invoke();
+            host.View.OnResume?.Invoke();
         }
 
         [Fact]

@@ -112,14 +112,15 @@ namespace Millipede.Droid
             raw /= 9.81f;
 
 
-            // Axis signs are flipped per screen rotation so game axes follow the turned display.
+            // Axes are swapped and their signs flipped per screen rotation so game axes follow the
+            // turned display.
             switch (windowManager.DefaultDisplay.Rotation)
 			{
                 case SurfaceOrientation.Rotation0:
 
 					break;
 				case SurfaceOrientation.Rotation90:
-                    raw.X = -raw.X;
+                    raw = new Vector3(-raw.Y, raw.X, raw.Z);
 
 					break;
                 case SurfaceOrientation.Rotation180:
@@ -127,7 +128,7 @@ namespace Millipede.Droid
                     raw.Y = -raw.Y;
 					break;
 				case SurfaceOrientation.Rotation270:
-                    raw.Y = -raw.Y;
+                    raw = new Vector3(raw.Y, -raw.X, raw.Z);
 					break;
 
 			}
@@ -155,8 +156,7 @@ namespace Millipede.Droid
         }
 
 		/// <summary>
-		/// Only stops listening for listener changes; an active sensor registration is not removed
-		/// here.
+		/// Stops listening for listener changes and removes an active sensor registration.
 		/// </summary>
 		public new virtual void Dispose()
 		{
@@ -165,6 +165,7 @@ namespace Millipede.Droid
 				eventHandler.Dispose();
 				eventHandler = null;
 			}
+			StopTracking();
 		}
 
 

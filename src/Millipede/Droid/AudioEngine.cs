@@ -485,15 +485,16 @@ namespace Millipede.Droid
                 dataStart += 4 + size;
 
             }
-            // Skips the "data" tag and its 4-byte size; everything to the end of the array is
-            // treated as samples.
+            // Skips the "data" tag and its 4-byte size; the samples are the chunk's size in bytes,
+            // or what is left of the array when that is shorter.
+            int dataSize = wav[dataStart + 4] + wav[dataStart + 5] * 256 + wav[dataStart + 6] * 65536 + wav[dataStart + 7] * 16777216;
             dataStart += 8;
 
-            int numSamples = (wav.Length - dataStart) / 2;
+            int numSamples = (int)Math.Min((uint)dataSize, (uint)(wav.Length - dataStart)) / 2;
             float[] floats = new float[numSamples];
 
             int index = 0;
-            while (dataStart < wav.Length)
+            while (index < numSamples)
             {
                 Int16 rawInt = BitConverter.ToInt16(wav, dataStart);
                 floats[index] = rawInt / 32767.0f; // > -1.0 -> 1.0

@@ -141,6 +141,7 @@ namespace Millipede.Droid
 									System.Console.WriteLine("Initialised - using rate {0}Hz, bits: {1}, channel: {2}", rate, encoding, channel); 
 									return recorder;
 								}
+								recorder.Release ();
 							}
 						} catch (Exception ex) {
 							System.Console.WriteLine ("Exception, keep trying: {0}", ex);

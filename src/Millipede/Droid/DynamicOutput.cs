@@ -77,8 +77,8 @@ namespace Millipede.Droid
 		int BufferSize = 4096;
 
 		List<MixItem> mixItems;
-		AudioTrack audioTrack;
 		bool playing;
+		int mixGeneration;
 		Java.Lang.Thread mixThread;
 		short[] workingBuffer;
 		float[] workingBufferSamples = null;
@@ -98,13 +98,13 @@ namespace Millipede.Droid
 
 		/// <summary>
 		/// Runs on its own thread. The track is created, played and released here. The loop ends
-		/// when playing is cleared or a write throws.
+		/// when playing is cleared, a newer thread is started or a write throws.
 		/// </summary>
-		private void MixThread()
+		private void MixThread(int generation)
 		{
-			audioTrack = new AudioTrack (
+			var audioTrack = new AudioTrack (
 				Android.Media.Stream.Music,
-				44100,
+				SampleRate,
 				ChannelOut.Mono,
 				Android.Media.Encoding.Pcm16bit,
 				BufferSize,
@@ -116,12 +116,9 @@ namespace Millipede.Droid
 				return;
 			}
 
-			// Set only after Play, so Pause before this point does not stop the loop that follows.
 			audioTrack.Play ();
 
-			playing = true;
-
-			while (playing) {
+			while (playing && generation == mixGeneration) {
 				try {
 					NextBufferPlease ();
 					audioTrack.Write (workingBuffer, 0, workingBuffer.Length);
@@ -149,7 +146,10 @@ namespace Millipede.Droid
 		public void Resume()
 		{
 			if (mixThread == null) {
-				mixThread = new Java.Lang.Thread (new ActionRunnable (MixThread));
+				// Set here, so a Pause that comes before the thread runs still stops it.
+				playing = true;
+				var generation = ++mixGeneration;
+				mixThread = new Java.Lang.Thread (new ActionRunnable (() => MixThread (generation)));
 				mixThread.Daemon = true;
 				mixThread.Start ();
 			}
@@ -176,7 +176,10 @@ namespace Millipede.Droid
 
 		public bool IsPlaying(int streamId)
 		{
-			var array = mixItems.ToArray ();
+			MixItem[] array;
+			lock (mixItems) {
+				array = mixItems.ToArray ();
+			}
 
 			foreach (var mixItem in array) {
 				if (mixItem.streamId == streamId) {
@@ -189,7 +192,10 @@ namespace Millipede.Droid
 
 		public void SetVolume(int streamId, float volume)
 		{
-			var array = mixItems.ToArray ();
+			MixItem[] array;
+			lock (mixItems) {
+				array = mixItems.ToArray ();
+			}
 
 			foreach (var mixItem in array) {
 				if (mixItem.streamId == streamId) {
@@ -201,12 +207,14 @@ namespace Millipede.Droid
 
 		public void Clear(int streamId)
 		{
-			var array = mixItems.ToArray ();
+			lock (mixItems) {
+				var array = mixItems.ToArray ();
 
-			foreach (var mixItem in array) {
-				if (mixItem.streamId == streamId) {
-					mixItems.Remove (mixItem);
-					break;
+				foreach (var mixItem in array) {
+					if (mixItem.streamId == streamId) {
+						mixItems.Remove (mixItem);
+						break;
+					}
 				}
 			}
 		}

@@ -96,7 +96,7 @@ namespace Millipede.Droid
 		{
 			audioEngine.DynamicOutput.MixInOutput (samples, volume);
 
-			Duck (samples.Length / SampleRate);
+			Duck ((double)samples.Length / SampleRate);
 		}
 
 		// setting the seconds too high, will cause a hard limit to it, but it can be reset larger later
@@ -152,7 +152,7 @@ namespace Millipede.Droid
 					return;
 				}
 
-				int duration = (int)(forSeconds + 1.2) * SampleRate;
+				int duration = (int)((forSeconds + 1.2) * SampleRate);
 
 				if (duration > duckSamples) {
 					duckSamples = duration;
@@ -171,7 +171,7 @@ namespace Millipede.Droid
 
 		public void SetIgnoreEnabled(bool value)
 		{
-			if (value == false) {
+			if (value) {
 				if (state == StateRecording) {
 					CancelRecording ();
 				}
@@ -352,6 +352,7 @@ namespace Millipede.Droid
                 eventHandler.Dispose();
                 eventHandler = null;
             }
+            EndAudioInput ();
         }
 
         #endregion

@@ -210,8 +210,7 @@ namespace Millipede.Droid
         }
 
         /// <summary>
-        /// Only stops listening for listener changes; the orientation listener's state is left as
-        /// it is.
+        /// Stops listening for listener changes and disables the orientation listener.
         /// </summary>
         public new virtual void Dispose()
         {
@@ -220,6 +219,7 @@ namespace Millipede.Droid
                 eventHandler.Dispose();
                 eventHandler = null;
             }
+            StopTracking();
         }
 
       

@@ -66,7 +66,7 @@ namespace Millipede.Droid
 
             var parameters = this.camera.GetParameters();
             // The buffer and the preview both use this size, so incoming frames match the buffer.
-            preferredSize = parameters.PreferredPreviewSizeForVideo;
+            preferredSize = parameters.PreferredPreviewSizeForVideo ?? parameters.PreviewSize;
 
             this.surface.SetDefaultBufferSize(preferredSize.Width, preferredSize.Height);
             // UpdateTexImage must run on the thread that owns the GL context, so each frame is

@@ -47,12 +47,10 @@ namespace Millipede.Droid
             // Assets.List returns only the direct children of the folder, so files in subfolders
             // are not included.
             var contents = Android.App.Application.Context.Assets.List(folder);
-            // Contains matches the extension anywhere in the name, so "a.png.bak" passes the "png"
-            // filter and comes back as "a.bak"; Replace also strips every occurrence, not only the
-            // trailing one.
+            // Only names ending in the extension pass, and only that ending is stripped.
             var fileNames = from file in contents
-                            where file.Contains(extension)
-                            select file.Replace("." + extension, string.Empty);
+                            where file.EndsWith("." + extension)
+                            select file.Substring(0, file.Length - extension.Length - 1);
             return fileNames.ToArray();
         }
 
@@ -97,6 +95,7 @@ namespace Millipede.Droid
 
                 // Decode the image data with Matrix applied
                 Bitmap TempImg = BitmapFactory.DecodeStream(imageStream, null, options);
+                imageStream.Dispose();
                 // CreateBitmap builds a new flipped copy, so the decoded original can be released
                 // straight after.
                 Bitmap img = Bitmap.CreateBitmap(TempImg, 0, 0, TempImg.Width, TempImg.Height, matrix, true);
@@ -193,6 +192,7 @@ namespace Millipede.Droid
 
             System.IO.StreamReader reader = new StreamReader(resediaStream);
             string text = reader.ReadToEnd();
+            reader.Dispose();
 
             return text;
 
@@ -213,9 +213,10 @@ namespace Millipede.Droid
         public byte[] LoadBinaryResource(string resource)
         {
 
-            System.IO.Stream resourceStream = ctx.Assets.Open(resource);
-
-            return ReadFully(resourceStream);
+            using (System.IO.Stream resourceStream = ctx.Assets.Open(resource))
+            {
+                return ReadFully(resourceStream);
+            }
 
         }
 

@@ -33,6 +33,8 @@ namespace Millipede.Droid
 			tk421View.OnCreated = null;
 			tk421View.OnComannderCreated = null;
 			tk421View.RequestRender = null;
+			tk421View.OnPause = null;
+			tk421View.OnResume = null;
 
 			if (tk421GlSurfaceView != null) {
 				tk421GlSurfaceView.Dispose ();
@@ -50,6 +52,9 @@ namespace Millipede.Droid
 			}
 
 			tk421View = e.NewElement;
+			if (tk421GlSurfaceView != null) {
+				tk421GlSurfaceView.Dispose ();
+			}
 			tk421GlSurfaceView = new TK421GLSurfaceView (Android.App.Application.Context);
 
 			// Forms-side calls are forwarded to the GL view, and GL callbacks forwarded back. Each
