@@ -31,6 +31,25 @@ namespace Millipede.Tests
             }
         }
 
+        [Fact]
+        public void SafeDictionaryKeysCanBeReadWhileAnotherThreadChangesIt()
+        {
+            var dictionary = new SafeDictionary<int, object>();
+            for (var i = 0; i < 1000; i++)
+                dictionary[i] = i;
+            var writer = System.Threading.Tasks.Task.Run(() =>
+            {
+                for (var i = 1000; i < 200000; i++)
+                {
+                    dictionary[i] = i;
+                    dictionary.Remove(i - 1000);
+                }
+            });
+            while (!writer.IsCompleted)
+                Assert.InRange(dictionary.Keys.Count(key => key >= 0), 1000, 1001);
+            writer.Wait();
+        }
+
         class Indices : QuadBufferedIndexArray
         {
             public Indices() : base(2)

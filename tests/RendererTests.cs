@@ -36,6 +36,7 @@ namespace Millipede.Tests
             Assert.Equal(new PointF(40, 0), pair.GetByInstanceName("right").Position);
             Assert.Equal("red", pair.GetByInstanceName("left").Template);
             Assert.Equal(3, ((AnimatedDisplayObject)library.LoadFromTemplate("walk")).TotalFramesForLabel("last") + 2);
+            Assert.Equal(2, ((AnimatedDisplayObject)library.LoadFromTemplate("walk")).TotalFramesForLabel("first"));
 
             Assert.Null(library.LoadFromTemplate("missing"));
             Assert.False(library.TemplateExists("missing"));
@@ -219,6 +220,11 @@ namespace Millipede.Tests
                 walk.GotoAndPlay(3);
                 host.Commander.UpdateAnimation();
                 Assert.Equal(3, walk.CurrentFrame);
+
+                // A nested clip kept from one frame to the next goes to the frame its entry asks for.
+                var hero = (AnimatedDisplayObject)host.Commander.LoadFromTemplate("hero");
+                hero.GotoAndStop(2);
+                Assert.Equal(3, ((AnimatedDisplayObject)hero.GetByInstanceName("legs")).CurrentFrame);
             }
         }
 
@@ -314,6 +320,10 @@ namespace Millipede.Tests
                 Assert.True(IsRed(host.Pixel(308, 116)) ^ IsRed(host.Pixel(324, 116)));
                 Assert.True(IsRed(host.Pixel(348, 116)) ^ IsRed(host.Pixel(364, 116)));
                 Assert.Equal(Black, host.Pixel(335, 116));
+
+                // A line that only touches a corner leaves the mesh whole.
+                var square = new SliceableMeshDisplayObject(sprite.Texture, new[] { new Vector4(0, 0, 0, 1), new Vector4(10, 0, 0, 1), new Vector4(10, 10, 0, 1), new Vector4(0, 10, 0, 1) }, new Vector2[4], new ushort[] { 0, 1, 2, 0, 2, 3 });
+                Assert.Single(square.Split(new PointF(-10, 10), new PointF(10, -10)));
             }
         }
 
@@ -360,10 +370,13 @@ namespace Millipede.Tests
 
                 target.BeginRender();
                 host.Commander.ExternalRender();
+                // A quad queued on the target itself, in its clip space: the right quarter.
+                new Block1138DisplayObject(new Vector2(0.5f, -1), new Vector2(0.5f, 2), Color.Lime).Render(target, true);
                 target.EndRender();
 
                 Assert.True(IsRed(host.Pixel(150, 384)));
                 Assert.Equal(Black, host.Pixel(500, 384));
+                Assert.Equal(new byte[] { 0, 255, 0, 255 }, host.Pixel(900, 384));
                 target.Dispose();
             }
         }

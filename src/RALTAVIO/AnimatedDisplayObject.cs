@@ -158,6 +158,7 @@ namespace RALTAVIO
           }
 
           obj = LibraryManager.Instance.LoadFromFrameEntry(entry);
+          lastSetFrame[entry.Name] = entry.Frame;
         }
         
         if (obj != null)

@@ -13,7 +13,6 @@ namespace RALTAVIO
 		public PostProcessingRenderTarget (Rectangle bounds, View view) : base()
 		{
 			renderTexture = TextureManager.Instance.CreateRenderTexture (bounds.Width, bounds.Height);
-			shader = ShaderManager.Instance.LoadEffect ("Shader.vsh", "FSQ.fsh", false);
 
 			// An identity projection makes the quad from -1 to 1 below fill the viewport in clip
 			// space.
@@ -23,8 +22,9 @@ namespace RALTAVIO
 				ProjectionMatrix = Matrix4.Identity
 			};
 
-			// The quad buffer keeps the base target's sprite shader, so the quad names its own.
-			fullscreenQuad = new ImageDisplayObject (renderTexture, -Vector2.One, Vector2.One * 2) { CustomShader = shader };
+			// The quad buffer and InitialiseState keep the base target's sprite shader, so the quad
+			// names its own.
+			fullscreenQuad = new ImageDisplayObject (renderTexture, -Vector2.One, Vector2.One * 2) { CustomShader = ShaderManager.Instance.LoadEffect ("Shader.vsh", "FSQ.fsh", false) };
 		}
 
 		public override void BeginRender (bool clear = true)
@@ -36,6 +36,8 @@ namespace RALTAVIO
 
 		public override void EndRender ()
 		{
+			// Quads queued during the pass are drawn while the texture is still bound.
+			FlushBuffers ();
 			renderTexture.EndRender ();
 			// ToTexture is false only while the fullscreen quad is drawn to the restored
 			// framebuffer.

@@ -61,14 +61,15 @@ namespace RALTAVIO
             if (string.IsNullOrEmpty(frg))
             {
                 Logger.Error("RALTAVIO", string.Format("Failed to load shader: {0}", fragmentResource));
+                GL.DeleteShader(vertexShaderHandle);
                 throw new Exception("Failed to load shader");
             }
 
-            // If this fails, the already compiled vertex shader handle is not deleted on this path
-            // before throwing.
+            // If this fails, the already compiled vertex shader is deleted before throwing.
             if (!CompileShader(ShaderType.FragmentShader, frg, out pixelShaderHandle))
             {
                 Logger.Error("RALTAVIO", "Failed to compile fragment shader");
+                GL.DeleteShader(vertexShaderHandle);
                 throw new Exception("Failed to compile fragment shader");
             }
 
@@ -132,7 +133,7 @@ namespace RALTAVIO
 			foreach(var include in includes)
 			{
 				// 1. Parse out the name of the file
-				var fileName = include.Replace("#include", string.Empty).Replace("\"", string.Empty).Trim();
+				var fileName = include.Substring("#include".Length).Replace("\"", string.Empty).Trim();
 
 				// 2. Load the file
 				var content = platformLoader.LoadStringResource(fileName);

@@ -91,10 +91,9 @@ namespace RALTAVIO
 		public int FirstFrame { get; set; }
 		public int LastFrame { get; set; }
 		/// <summary>
-		/// Never less than 1, so a label whose last frame equals its first still counts as one
-		/// frame.
+		/// Counts both ends, so frames 1 to 4 last 4 frames; never less than 1.
 		/// </summary>
-		public int Duration { get { return Math.Max(1, this.LastFrame - this.FirstFrame); } }
+		public int Duration { get { return Math.Max(1, this.LastFrame - this.FirstFrame + 1); } }
 	}
 
 	public class LibraryClip

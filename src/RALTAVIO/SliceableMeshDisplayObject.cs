@@ -256,8 +256,8 @@ namespace RALTAVIO
 				}
 			}
 
-			//late out if we don't have an intersection
-			if (right_vs.Count == 0 || left_vs.Count == 0)
+			//late out if we don't have an intersection, or a side is too small to be a polygon
+			if (right_vs.Count < 3 || left_vs.Count < 3)
 			{
 				return new[] { this };
 			}

@@ -44,9 +44,9 @@ namespace RALTAVIO
 
 		#region Texture State Management
 		/// <summary>
-		/// Binding a texture uses the external OES target for camera textures and 2D otherwise;
-		/// only a null bind consults and clears the tracking table, and neither path selects the
-		/// texture unit.
+		/// Binding a texture uses the external OES target for camera textures and 2D otherwise,
+		/// and records it in the tracking table that a null bind consults and clears; neither
+		/// path selects the texture unit.
 		/// </summary>
 		public static void Bind(Texture texture, int unit = 0)
 		{
@@ -66,6 +66,7 @@ namespace RALTAVIO
                         GL.BindTexture(TextureTarget.Texture2D, texture.textureRef);
                     });
                 }
+                Texture.CurrentlyBoundTexture[unit] = texture.textureRef;
 			} else if (texture == null && Texture.CurrentlyBoundTexture[unit] != -1) {
 				TK421Helper.Verify (() => 
 					{

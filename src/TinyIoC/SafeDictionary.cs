@@ -63,7 +63,9 @@ namespace TinyIoC
 
         public IEnumerable<TKey> Keys
         {
-            get { return _Dictionary.Keys; }
+            // A copy taken under the lock, so it can be enumerated while others change the
+            // dictionary.
+            get { lock (this._Padlock) { return _Dictionary.Keys.ToList(); } }
         }
 
         public void Dispose()
