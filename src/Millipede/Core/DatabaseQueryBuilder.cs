@@ -97,13 +97,7 @@ namespace Millipede.Core
 			clauses.Add ("SET ");
 			clauses.Add (string.Join(", ", svs.ToArray()));
 
-			// Standard SQLite has no LIMIT on UPDATE or DELETE, so a limit picks the rows by rowid.
-			if(limit > 0)
-				clauses.Add ("WHERE rowid IN (SELECT rowid FROM `" + table + "`");
-			Where (whereFields);
-			Limit (limit);
-			if(limit > 0)
-				clauses.Add (")");
+			WhereLimited (table, whereFields, limit);
 
 			return this;
 		}
@@ -145,12 +139,7 @@ namespace Millipede.Core
 		public DatabaseQueryBuilder Delete( string table , object whereFields , int limit=0 )
 		{
 			clauses.Add ("DELETE FROM `" + table + "`");
-			if(limit > 0)
-				clauses.Add ("WHERE rowid IN (SELECT rowid FROM `" + table + "`");
-			Where(whereFields);
-			Limit(limit);
-			if(limit > 0)
-				clauses.Add (")");
+			WhereLimited(table, whereFields, limit);
 
 			return this;
 		}
@@ -193,6 +182,24 @@ namespace Millipede.Core
 			if(limit > 0)
 			{
 				clauses.Add ("LIMIT " + limit);
+			}
+			return this;
+		}
+
+		/// <summary>
+		/// Standard SQLite has no LIMIT on UPDATE or DELETE, so a limit picks the rows by rowid.
+		/// </summary>
+		DatabaseQueryBuilder WhereLimited( string table , object whereFields , int limit )
+		{
+			if(limit > 0)
+			{
+				clauses.Add ("WHERE rowid IN (SELECT rowid FROM `" + table + "`");
+			}
+			Where(whereFields);
+			Limit(limit);
+			if(limit > 0)
+			{
+				clauses.Add (")");
 			}
 			return this;
 		}
