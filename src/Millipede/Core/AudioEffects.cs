@@ -91,7 +91,7 @@ namespace Millipede.Core
 			for( var i = 0; i < numberOfSamples; i++ ) {
 				// Quadratic ramp from 0 up to (n-1)/n. The first sample becomes 0, and with n=64
 				// sample 32 gets gain 0.25.
-				var fade = (float)i / (float)numberOfSamples;
+				var fade = (float)i / numberOfSamples;
 				samples [ i ] *= fade * fade;
 			}
 		}
@@ -103,7 +103,7 @@ namespace Millipede.Core
 			}
 			int n = samples.Length;
 			for( var i = 0; i < numberOfSamples; i++ ) {
-				var fade = (float)i / (float)numberOfSamples;
+				var fade = (float)i / numberOfSamples;
 				// Walks backward from the end, so the last sample gets gain 0.
 				n--;
 				samples [ n ] *= fade * fade;

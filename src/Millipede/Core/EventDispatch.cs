@@ -63,7 +63,7 @@ namespace Millipede.Core
 			actions.Add(a);
 			// The change is announced on the shared dispatcher and only after its next
 			// DispatchDeferred.
-			SharedInstance().Defer("LISTENERS_CHANGED", new ListenerEventData { eventName = eventName, listenerCount = actions.Count});
+			SharedInstance().Defer(EventDispatchCore.EventNameListenersChanged, new ListenerEventData { eventName = eventName, listenerCount = actions.Count});
 		}
 			
 		public void RemoveListener(object tag, string eventName = null)
@@ -77,7 +77,7 @@ namespace Millipede.Core
 			}
 			else if (events.ContainsKey(eventName)) {
 				events[eventName].RemoveAll(l => l.tag == tag);
-				SharedInstance().Defer("LISTENERS_CHANGED", new ListenerEventData { eventName = eventName, listenerCount = events[eventName].Count});
+				SharedInstance().Defer(EventDispatchCore.EventNameListenersChanged, new ListenerEventData { eventName = eventName, listenerCount = events[eventName].Count});
 			}
 		}
 
@@ -100,7 +100,7 @@ namespace Millipede.Core
 			events.Keys.CopyTo(keys, 0);
 			events.Clear();
 			foreach(var eventName in keys) {
-				SharedInstance().Defer("LISTENERS_CHANGED", new ListenerEventData { eventName = eventName, listenerCount = 0});
+				SharedInstance().Defer(EventDispatchCore.EventNameListenersChanged, new ListenerEventData { eventName = eventName, listenerCount = 0});
 			}
 		}
 

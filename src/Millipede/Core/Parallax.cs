@@ -76,7 +76,7 @@ namespace Millipede.Core
 		{
 			get
 			{
-				return (float)System.Math.Sqrt((double)this.dragToleranceSquared);
+				return (float)System.Math.Sqrt(this.dragToleranceSquared);
 			}
 			set
 			{

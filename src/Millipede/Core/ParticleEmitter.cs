@@ -216,7 +216,7 @@ namespace Millipede.Core
 				// Emits when the frame falls within one frame of a multiple of the interval. For
 				// example, a rate of 20 gives an interval of 3 frames, so frames 0, 3, 6 and so on
 				// emit.
-				if ((_emissionFrame % ((float) FPS / EmissionRate)) < 1)
+				if ((_emissionFrame % (FPS / EmissionRate)) < 1)
 				{
 					if (_count == _particles.Count)
 					{

@@ -34,8 +34,8 @@ namespace Millipede.Core
       Size physicalSize = new Size(physicalWidth, physicalHeight);
 
 			float contentScale = 1.0f;
-			float contentScaleX = (float)physicalWidth / (float)logicalWidth;
-			float contentScaleY = (float)physicalHeight / (float)logicalHeight;
+			float contentScaleX = (float)physicalWidth / logicalWidth;
+			float contentScaleY = (float)physicalHeight / logicalHeight;
 
 			switch (strategy)
 			{

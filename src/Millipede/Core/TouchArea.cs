@@ -160,10 +160,10 @@ public void CancelTouch()
 					// Subscribes again on each enable. Stale IDs are cleared because ups missed
 					// while disabled would otherwise block single-touch mode for good.
 					if( enabled ) {
-						eventHandler.Listen<TouchData>( "TOUCH_DOWN",   HandleTouchDown );
-						eventHandler.Listen<TouchData>( "TOUCH_MOVE",   HandleTouchMove );
-						eventHandler.Listen<TouchData>( "TOUCH_UP",     HandleTouchUp );
-						eventHandler.Listen<TouchData>( "TOUCH_CANCEL", HandleTouchCancel );
+						eventHandler.Listen<TouchData>( EventDispatchCore.EventNameTouchDown,   HandleTouchDown );
+						eventHandler.Listen<TouchData>( EventDispatchCore.EventNameTouchMove,   HandleTouchMove );
+						eventHandler.Listen<TouchData>( EventDispatchCore.EventNameTouchUp,     HandleTouchUp );
+						eventHandler.Listen<TouchData>( EventDispatchCore.EventNameTouchCancel, HandleTouchCancel );
 
 						if( TouchesInPlay != null ) {
 							TouchesInPlay.Clear();
