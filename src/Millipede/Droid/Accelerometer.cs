@@ -25,7 +25,7 @@ namespace Millipede.Droid
         Sensor accelSensor_;
         Sensor accelSensor { get { if (accelSensor_ == null) accelSensor_ = sensorManager.GetDefaultSensor(SensorType.Accelerometer); return accelSensor_; } }
 		IWindowManager windowManager_;
-        IWindowManager windowManager { get { if (windowManager_ == null) windowManager_ = ((IWindowManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.WindowService).JavaCast<IWindowManager>()); return windowManager_; } }
+        IWindowManager windowManager { get { if (windowManager_ == null) windowManager_ = Android.App.Application.Context.GetSystemService(Android.Content.Context.WindowService).JavaCast<IWindowManager>(); return windowManager_; } }
 		Millipede.Core.EventHandler eventHandler;
 
         public Accelerometer() : base()
@@ -46,7 +46,7 @@ namespace Millipede.Droid
 
         private void initialise() {
 			eventHandler = new Millipede.Core.EventHandler(null);
-            eventHandler.Listen<ListenerEventData>("LISTENERS_CHANGED", this.OnListenersChanged);
+            eventHandler.Listen<ListenerEventData>(EventDispatchCore.EventNameListenersChanged, this.OnListenersChanged);
 			
             
         }
@@ -57,7 +57,7 @@ namespace Millipede.Droid
 		/// </summary>
 		private void OnListenersChanged(ListenerEventData listenerEventData)
 		{
-			if (EventDispatch.SharedInstance().HasListener("ACCELEROMETER_CHANGED"))
+			if (EventDispatch.SharedInstance().HasListener(AccelerometerData.AccelerometerChanged))
 			{
 				StartTracking();
 			}
@@ -145,7 +145,7 @@ namespace Millipede.Droid
             Vector3 user = raw - gravity;
 
 
-            EventDispatch.SharedInstance().Defer("ACCELEROMETER_CHANGED", new AccelerometerData()
+            EventDispatch.SharedInstance().Defer(AccelerometerData.AccelerometerChanged, new AccelerometerData()
             {
                 gravity = this.gravity,
                 user = user,

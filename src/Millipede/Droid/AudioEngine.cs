@@ -443,14 +443,14 @@ namespace Millipede.Droid
             if (sampleRate != AudioEngine.SampleRate)
             {
                 // simple interp resample
-                float modAmount = (float)AudioEngine.SampleRate / (float)sampleRate;
+                float modAmount = (float)AudioEngine.SampleRate / sampleRate;
                 // Example: 1000 samples at 22050 Hz give a factor 2 and 2000 output samples;
                 // output i reads source i/2, blending neighbours.
-                float[] modified = new float[(int)((float)length * modAmount)];
+                float[] modified = new float[(int)(length * modAmount)];
                 int modLength = modified.Length;
                 for (int i = 0; i < modLength; i++)
                 {
-                    float index = (float)i / modAmount;
+                    float index = i / modAmount;
                     int index1 = (int)index;
                     float t = index - index1;
                     // Clamped so the last output samples reuse the final source sample instead of

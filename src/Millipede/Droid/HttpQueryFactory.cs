@@ -120,7 +120,7 @@ namespace Millipede.Droid
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 result.response = null;
             }

@@ -23,7 +23,7 @@ namespace Millipede.Droid
 				samples [j] = startingLevel;
 			}
 
-			averageRatio = (float)(1.0 / (float)length);
+			averageRatio = (float)(1.0 / length);
 			Average = startingLevel;
 		}
 

@@ -320,13 +320,13 @@ namespace Millipede.Droid
 						if (recordingLength - LeadIn - LeadOut >= maxSamples) {
 							CompleteRecording (true);
 						} else {
-							var progress = (float)recordingLength / (float)maxSamples;
+							var progress = (float)recordingLength / maxSamples;
 							var minimumAudioTarget =  0.75f + (progress * 0.5f);
 
 							if (recentLevelBuffer.RootAverage < restingLevelBuffer.RootAverage * minimumAudioTarget) {
 								underSamples++;
 
-								if (underSamples > 44100 * quietSeconds) {
+								if (underSamples > SampleRate * quietSeconds) {
 									// did it wnat at least the minimum length - if not, try again
 									if (recordingLength - LeadIn < minSamples) {
 										CancelRecording ();

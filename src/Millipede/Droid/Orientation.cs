@@ -23,7 +23,7 @@ namespace Millipede.Droid
 
 		public Orientation()
 		{
-            windowManager = ((IWindowManager)global::Android.App.Application.Context.GetSystemService(global::Android.Content.Context.WindowService).JavaCast<Android.Views.IWindowManager>());
+            windowManager = global::Android.App.Application.Context.GetSystemService(global::Android.Content.Context.WindowService).JavaCast<Android.Views.IWindowManager>();
             currentOrientation = GetInterfaceOrientation();
 
             // The angle from the sensor is ignored; each callback reads the display rotation
@@ -36,7 +36,7 @@ namespace Millipede.Droid
                         {
                             
                             currentOrientation = checkOrientation;
-                            EventDispatch.SharedInstance().Defer("ORIENTATION_CHANGED", new OrientationData() { orientation = checkOrientation });
+                            EventDispatch.SharedInstance().Defer(OrientationData.OrientationChanged, new OrientationData() { orientation = checkOrientation });
 
                         }
 
@@ -50,7 +50,7 @@ namespace Millipede.Droid
             orientationListener.Disable();
 
 			eventHandler = new Millipede.Core.EventHandler(null);
-			eventHandler.Listen<ListenerEventData>("LISTENERS_CHANGED", this.OnListenersChanged);
+			eventHandler.Listen<ListenerEventData>(EventDispatchCore.EventNameListenersChanged, this.OnListenersChanged);
 		}
 
         public InterfaceOrient.Orientations InterfaceOrientation
@@ -65,7 +65,7 @@ namespace Millipede.Droid
 
 		private void OnListenersChanged(ListenerEventData listenerEventData)
 		{
-			if (EventDispatch.SharedInstance().HasListener("ORIENTATION_CHANGED"))
+			if (EventDispatch.SharedInstance().HasListener(OrientationData.OrientationChanged))
 			{
                 StartTracking();
 			}

@@ -188,9 +188,9 @@ namespace Millipede.Droid
         {
             // assets sub folder search can be slow on android https://groups.google.com/forum/#!topic/android-developers/TtyxHstwXcc
 
-            System.IO.Stream resediaStream = ctx.Assets.Open(resource);
+            System.IO.Stream resourceStream = ctx.Assets.Open(resource);
 
-            System.IO.StreamReader reader = new StreamReader(resediaStream);
+            System.IO.StreamReader reader = new StreamReader(resourceStream);
             string text = reader.ReadToEnd();
             reader.Dispose();
 
