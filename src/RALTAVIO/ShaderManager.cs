@@ -102,7 +102,7 @@ namespace RALTAVIO
             // Attributes and uniforms are queried while the program is linked; detaching the
             // shaders afterwards leaves the linked program usable.
             var attributes = BindAttributes(program);
-            var params_ = BindParameters(program);
+            var parameters = BindParameters(program);
 
             if (vertexShaderHandle != 0)
             {
@@ -116,7 +116,7 @@ namespace RALTAVIO
                 GL.DeleteShader(pixelShaderHandle);
             }
 
-            var shader = new Shader(program, attributes, params_) { Description = identifier, Identifier = identifier };
+            var shader = new Shader(program, attributes, parameters) { Description = identifier, Identifier = identifier };
             ResourcePool.AddResource(shader);
 
             return shader;
@@ -223,15 +223,15 @@ namespace RALTAVIO
         {
             var attribList = new List<ShaderAttributeDefinition>();
 
-            int lifeChecker;
-            GL.GetProgram(program, ProgramParameter.ActiveAttributes, out lifeChecker);
+            int attributeCount;
+            GL.GetProgram(program, ProgramParameter.ActiveAttributes, out attributeCount);
 
-            for (var i = 0; i < lifeChecker; i++)
+            for (var i = 0; i < attributeCount; i++)
             {
-                var name_len = 0;
+                var size = 0;
                 ActiveAttribType attribType;
 
-                var attribName = GL.GetActiveAttrib(program, i, out name_len, out attribType);
+                var attribName = GL.GetActiveAttrib(program, i, out size, out attribType);
                 var pos = GL.GetAttribLocation(program, attribName);
 
                 attribList.Add(new ShaderAttributeDefinition()
@@ -247,22 +247,22 @@ namespace RALTAVIO
         }
 
         /// <summary>
-        /// Lists every active uniform; Size receives the name length reported by GetActiveUniform,
-        /// not an array size.
+        /// Lists every active uniform; Size receives the array size reported by GetActiveUniform,
+        /// 1 for a uniform that is not an array.
         /// </summary>
         private List<ShaderParameterDefinition> BindParameters(int program)
         {
             var paramList = new List<ShaderParameterDefinition>();
 
-            int lifeChecker;
-            GL.GetProgram(program, ProgramParameter.ActiveUniforms, out lifeChecker);
+            int uniformCount;
+            GL.GetProgram(program, ProgramParameter.ActiveUniforms, out uniformCount);
 
-            for (var i = 0; i < lifeChecker; i++)
+            for (var i = 0; i < uniformCount; i++)
             {
-                var name_len = 0;
+                var size = 0;
                 ActiveUniformType paramType;
 
-                var paramName = GL.GetActiveUniform(program, i, out name_len, out paramType);
+                var paramName = GL.GetActiveUniform(program, i, out size, out paramType);
                 var pos = GL.GetUniformLocation(program, paramName);
 
                 // FromType picks the definition subclass for the uniform type before the shared
@@ -270,7 +270,7 @@ namespace RALTAVIO
                 var param = ShaderParameterDefinition.FromType(paramType);
                 param.Name = paramName;
                 param.Location = pos;
-                param.Size = name_len;
+                param.Size = size;
                 param.Type = paramType;
 
                 paramList.Add(param);

@@ -30,7 +30,7 @@ namespace RALTAVIO
             // add one pixel slop on each side
             // should be enough for all platforms (OpenGL, DirectX, Android)
             // see: http://stackoverflow.com/questions/1124042/opengl-one-pixel-border-bug-around-textures
-            var slop = (float)(this.Scale / (float)this.Size);
+            var slop = (float)(this.Scale / this.Size);
             foreach (var image in Images)
             {
                 image.UV[0] += slop * 0.5f;

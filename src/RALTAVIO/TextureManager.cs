@@ -64,7 +64,6 @@ namespace RALTAVIO
 		/// <param name="description">Text description to use in the logs, (not really used for anything).</param>
 		public Texture CreateTextureFromData (byte[] data, int width, int height, OpenTK.Graphics.ES20.PixelFormat pixelFormat = OpenTK.Graphics.ES20.PixelFormat.Rgba, OpenTK.Graphics.ES20.PixelType pixelType = OpenTK.Graphics.ES20.PixelType.UnsignedByte, string description = null)
 		{
-			int bufferSize = 0;
 			int internalRef = GL.GenTexture ();
 			GL.BindTexture (TextureTarget.Texture2D, internalRef);
 			GL.TexParameter (TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)All.Linear);
@@ -72,15 +71,13 @@ namespace RALTAVIO
 			GL.TexParameter (TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)All.ClampToEdge);
 			GL.TexParameter (TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)All.ClampToEdge);
 	
-			// Size is logged as the byte count supplied, not derived from width and height.
-			bufferSize = data.Length;
-
 			GL.TexImage2D (TextureTarget.Texture2D, 0, (PixelInternalFormat)pixelFormat, width, height, 0,
 				pixelFormat, pixelType, data);
 
+			// Size is logged as the byte count supplied, not derived from width and height.
 			Texture texture = new Texture (internalRef) {
 				Description = string.Format ("Texture: Generated {0}x{1}, {2}", width, height, description != null ? description : "From Data"),
-				Size = bufferSize,
+				Size = data.Length,
 				Identifier = "Generated",
 				Dimensions = new SizeF (width, height)
 			};
