@@ -73,7 +73,7 @@ namespace Millipede.Droid
 
             // Each JSON entry gives a byte Offset and Length inside the packed file, plus a
             // Duration; a repeated Name keeps the first entry and is logged.
-            String audioJson = resourceLoader.LoadStringResource(System.IO.Path.Combine("assets/audio", "audiocomp.json"));
+            String audioJson = resourceLoader.LoadStringResource(System.IO.Path.Combine(AudioResourcePath, "audiocomp.json"));
             JObject obj = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(audioJson);
             JArray array = obj["AudioFiles"] as JArray;
             int count = 0;

@@ -112,7 +112,7 @@ namespace Millipede.Droid
 			);
 
 			if (audioTrack == null) {
-				Console.Write ("WARNING: AudioTrack could not be initialised! (DynamicOuput)");
+				Console.Write ("WARNING: AudioTrack could not be initialised! (DynamicOutput)");
 				return;
 			}
 
@@ -261,7 +261,7 @@ namespace Millipede.Droid
 			}
 		}
 
-		#region IDispoable Implementation
+		#region IDisposable Implementation
 
 		public void Dispose ()
 		{

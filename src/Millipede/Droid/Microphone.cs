@@ -262,7 +262,7 @@ namespace Millipede.Droid
 		{
 			lock (this) {
 				if (timeSet) {
-					var since = (double)(DateTime.UtcNow - time).TotalSeconds;
+					var since = (DateTime.UtcNow - time).TotalSeconds;
 
 					if (since >= 1.0) {
 						counter = 0;
@@ -277,11 +277,11 @@ namespace Millipede.Droid
 
 				counter++;
 
-				var efData = e.samples;
-				var efDataLength = efData.Length;
+				var samples = e.samples;
+				var sampleCount = samples.Length;
 
-				for (var j = 0; j < efDataLength; j++) {
-					float inSample = efData [j];
+				for (var j = 0; j < sampleCount; j++) {
+					float inSample = samples [j];
 					float sample = inSample - lowRumble;
 					lowRumble = (lowRumble * 0.98f) + (inSample * 0.02f);
 

@@ -33,9 +33,9 @@ namespace Millipede.Droid
         [Java.Interop.Export("getYFraction")]
         public float getYFraction()
         {
-            var width = this.Height;
+            var height = this.Height;
 
-            return this.GetY() / width;
+            return this.GetY() / height;
         }
 
         [Java.Interop.Export("setYFraction")]
