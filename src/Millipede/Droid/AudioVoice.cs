@@ -105,12 +105,12 @@ namespace Millipede.Droid
 		{
 			get
 			{
-				var lv = Volume;
+				var rv = Volume;
 				if (Pan < 0) 
 				{
-					lv *= 1 - Math.Abs(Pan);
+					rv *= 1 - Math.Abs(Pan);
 				}
-				return lv;
+				return rv;
 			}
 		}
 
