@@ -1,11 +1,11 @@
 namespace TinyIoC
 {
+    /// <summary>
+    /// For a failed named resolution, chooses between trying the unnamed registration and
+    /// failing.
+    /// </summary>
     public enum NamedResolutionFailureActions
     {
-        /// <summary>
-        /// For a failed named resolution, chooses between trying the unnamed registration and
-        /// failing.
-        /// </summary>
         AttemptUnnamedResolution,
         Fail
     }

@@ -65,7 +65,7 @@ namespace TinyIoC
         {
             // A copy taken under the lock, so it can be enumerated while others change the
             // dictionary.
-            get { lock (this._Padlock) { return _Dictionary.Keys.ToList(); } }
+            get { lock (this._Padlock) { return this._Dictionary.Keys.ToList(); } }
         }
 
         public void Dispose()
