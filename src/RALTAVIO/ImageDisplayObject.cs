@@ -144,7 +144,7 @@ namespace RALTAVIO
 		/// </summary>
 		protected override RectangleF? GetBoundsImpl (Matrix4 globalToLocal)
 		{
-			var intialBounds = base.GetBoundsImpl (globalToLocal);
+			var initialBounds = base.GetBoundsImpl (globalToLocal);
 			float minX = float.MaxValue , minY = float.MaxValue, maxX = float.MinValue, maxY = float.MinValue;
 			Matrix4 mat = this.WorldTransform * globalToLocal;
 			foreach (var v in Vertices) {
@@ -154,10 +154,10 @@ namespace RALTAVIO
 				minY = System.Math.Min(pos.Y, minY);
 				maxY = System.Math.Max(pos.Y, maxY);
 			}
-			var temp = new RectangleF (minX, minY, maxX - minX, maxY - minY);
-			return intialBounds.HasValue
-				? RectangleF.Union(temp, intialBounds.Value) 
-				: temp;
+			var thisBounds = new RectangleF (minX, minY, maxX - minX, maxY - minY);
+			return initialBounds.HasValue
+				? RectangleF.Union(thisBounds, initialBounds.Value) 
+				: thisBounds;
 		}
 
 		public BlendMode BlendMode { get; set; }

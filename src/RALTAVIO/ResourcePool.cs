@@ -163,8 +163,8 @@ namespace RALTAVIO
 
 			int count = 0;
 			foreach (var resource in ActiveResources) {
-				int byteSize = resource.Size / 1024;
-				int megaByteSize = byteSize / 1024;
+				int kiloByteSize = resource.Size / 1024;
+				int megaByteSize = kiloByteSize / 1024;
 
 				string size = "b ";
 				int displaySize = resource.Size;
@@ -173,9 +173,9 @@ namespace RALTAVIO
 					size = "mb";
 					displaySize = megaByteSize;
 				} else {
-					if (byteSize > 0) {
+					if (kiloByteSize > 0) {
 						size = "kb";
-						displaySize = byteSize;
+						displaySize = kiloByteSize;
 					}
 				}
 

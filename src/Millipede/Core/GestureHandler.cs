@@ -73,10 +73,10 @@ namespace Millipede.Core
 
         public static GestureHandler Create(AppNode parent, TouchArea touchArea)
         {
-            GestureHandler gestureHander = new GestureHandler(touchArea);
-            parent.Add(gestureHander);
+            GestureHandler gestureHandler = new GestureHandler(touchArea);
+            parent.Add(gestureHandler);
 
-            return gestureHander;
+            return gestureHandler;
         }
 
 #endregion
