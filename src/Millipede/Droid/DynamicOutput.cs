@@ -176,14 +176,11 @@ namespace Millipede.Droid
 
 		public bool IsPlaying(int streamId)
 		{
-			MixItem[] array;
 			lock (mixItems) {
-				array = mixItems.ToArray ();
-			}
-
-			foreach (var mixItem in array) {
-				if (mixItem.streamId == streamId) {
-					return true;
+				foreach (var mixItem in mixItems) {
+					if (mixItem.streamId == streamId) {
+						return true;
+					}
 				}
 			}
 
@@ -192,15 +189,12 @@ namespace Millipede.Droid
 
 		public void SetVolume(int streamId, float volume)
 		{
-			MixItem[] array;
 			lock (mixItems) {
-				array = mixItems.ToArray ();
-			}
-
-			foreach (var mixItem in array) {
-				if (mixItem.streamId == streamId) {
-					mixItem.SetVolume (volume);
-					break;
+				foreach (var mixItem in mixItems) {
+					if (mixItem.streamId == streamId) {
+						mixItem.SetVolume (volume);
+						break;
+					}
 				}
 			}
 		}
